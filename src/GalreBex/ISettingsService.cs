@@ -1,0 +1,10 @@
+namespace GalreBex
+{
+    public interface ISettingsService
+    {
+        /// <summary>
+        /// Opens the platform settings page for this app.
+        /// </summary>
+        void OpenAppSettings();
+    }
+}

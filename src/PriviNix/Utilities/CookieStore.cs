@@ -1,0 +1,74 @@
+using System;
+using System.Net;
+using System.Threading.Tasks;
+using Android.Webkit;
+using GalreBex.Utilities.Communication;
+
+namespace PriviNix.Utilities
+{
+    public class CookieStore: ICookieStore
+    {
+
+		static CookieContainer Container;
+
+		public CookieStore ()
+        {
+			if (Container == null)
+				Container = new CookieContainer();
+        }
+
+		public CookieContainer GetCookieContainer ()
+        {
+			return Container;
+        }
+
+		public Task LoadCookiesForUri (Uri uri)
+        {
+			Console.WriteLine ($"LoadCookiesForUri: {uri}: ***: " + CookieManager.Instance.GetCookie(uri.ToString()));
+
+            
+			var str = CookieManager.Instance.GetCookie (uri.ToString ());
+			if (str != null) {
+				var nsCookies = str.Split (';');
+
+
+				foreach (var n in nsCookies) {
+					try {
+						var ss = n.Split ('=');
+
+						var key = ss[0].Trim();
+						var val = "";
+
+						if (ss.Length > 1)
+							val = ss[1].Trim ();
+
+						Container.Add (new Cookie (key, val, "", uri.Host));
+					} catch (Exception ex) {
+						Console.WriteLine (ex.Message);
+					}
+				}
+
+				Console.WriteLine($"LoadCookiesForUri After Set: {uri}: ***: "+Container.GetCookieHeader(uri));
+			}
+
+			return Task.CompletedTask;
+        }
+
+		Uri GetUriDomain(Uri uri)
+		{
+			var uriBuilder = new UriBuilder(uri.Scheme, uri.Host);
+			return uriBuilder.Uri;
+		}
+
+        public Task PersistCookies (Uri uri=null)
+        {
+            var cookieManager = CookieManager.Instance;
+			foreach (Cookie c in Container.GetCookies (uri)) {
+				var header = c.ToHeaderString ();
+				cookieManager.SetCookie (uri.ToString(), header);
+			}
+
+            return Task.CompletedTask;
+        }
+	}
+}

@@ -1,0 +1,11 @@
+using Android.Database;
+
+namespace PriviNix.Utilities
+{
+	public class CursorExtensions
+	{
+		public CursorExtensions()
+		{
+		}
+	}
+}
