@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using GalreBex.Models;
 
 namespace GalreBex
 {

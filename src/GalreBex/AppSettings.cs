@@ -28,7 +28,7 @@ namespace GalreBex {
 		/// <summary>
 		/// The readable name of the application.
 		/// </summary>
-		public static string AppName = App.model?.Defaults?.applicationName ?? "ClinicalGuidelines";
+		public static string AppName => App.model?.Defaults?.applicationName ?? "ClinicalGuidelines";
 		
 		/// <summary>
 		/// The App URI Scheme for opening up a deep link.
@@ -64,10 +64,11 @@ namespace GalreBex {
 		public const string FacebookAppName = "";
 
 		/// <summary>
-		/// Base URLs of the entitlement and content services.
+		/// Base URLs of the entitlement and content services; a pre-flight session points them at
+		/// the previewed app's servers.
 		/// </summary>
-		public static string ENTITLEMENT_BASE_URL { get; } = "https://entitlements.example/";
-		public static string CONTENT_API_BASE_URL { get; } = "https://content.example/";
+		public static string ENTITLEMENT_BASE_URL { get; set; } = "https://entitlements.example/";
+		public static string CONTENT_API_BASE_URL { get; set; } = "https://content.example/";
 
 		/// <summary>
 		/// Google Cloud Messaging Sender Id.
@@ -92,7 +93,7 @@ namespace GalreBex {
 		/// </summary>
 		public static bool USE_AUTH_MICRO = true;
 
-		public static string AUTH_BASE_URL { get; } = "https://auth.example/api/auth/Users/";
+		public static string AUTH_BASE_URL { get; set; } = "https://auth.example/api/auth/Users/";
 
 		/// <summary>
 		/// Set the AppsFlyer Application ID.
@@ -513,7 +514,7 @@ namespace GalreBex {
 		/// <summary>
 		/// Analytics data file path.
 		/// </summary>
-		public static string analyticsQueueFilePath = Path.Combine(AppDirectory, AppID + "_analyticsData.xml");
+		public static string analyticsQueueFilePath => Path.Combine(AppDirectory, AppID + "_analyticsData.xml");
 		/// <summary>
 		/// Sharable Texts
 		/// </summary>

@@ -15,6 +15,11 @@ namespace GalreBex
             return hexColor;
         }
 
+        public static Color MultiplyColor(this Color color, double multiplier)
+        {
+            return ColorManager.MultiplyColor(color, multiplier);
+        }
+
         public static Color InvertLuminosity(this Color color)
         {
             // Shifts luminosity by 1 - 2L, so 0.2 becomes 0.8 and 0.5 stays 0.5.

@@ -29,6 +29,10 @@ namespace GalreBex
 		/// </summary>
 		HashSet<string> UnknownDatabaseColumns;
 		[XmlIgnore] public bool HasDefaultRecord;
+		/// <summary>
+		/// Returned for ID 0 once its row is gone, as after the tables are emptied.
+		/// </summary>
+		private T DefaultRecord;
 
 		protected ZCache<T> Cache { get; set; }
 		[XmlIgnore] protected virtual bool AllObjectsCached { get; set; }
@@ -163,6 +167,7 @@ namespace GalreBex
 				try
 				{
 					SaveRecord(defaultRecord);
+					DefaultRecord = defaultRecord;
 					HasDefaultRecord = true;
 				}
 				catch (Exception ex)
@@ -193,7 +198,7 @@ namespace GalreBex
 						if (objectID is long || objectID is int)
 						{
 							if (Convert.ToInt64(objectID) == 0 && HasDefaultRecord)
-								return GetObjectByID(0); // If no record is found for a 0 object, then no record is saved for that object and the Default record is returned
+								return DefaultRecord; // If no record is found for a 0 object, then no record is saved for that object and the Default record is returned
 						}
 
 						if (!ignoreMissingObject)
@@ -490,9 +495,8 @@ namespace GalreBex
 					catch (Exception)
 					{
 						// A field with no property falls back to the unknown XML element of that
-						// name. If no element has that name, First throws and the save fails as a
-						// whole.
-						propertyValue = objectToSave.UnknownElements?.First(e => e.Name == fieldName).InnerText;
+						// name, or NULL when the object has no such element.
+						propertyValue = objectToSave.UnknownElements?.FirstOrDefault(e => e.Name == fieldName)?.InnerText;
 					}
 
 					pars[numFields] = new SqliteParameter("@" + fieldName, propertyValue ?? DBNull.Value);

@@ -13,9 +13,8 @@ namespace GalreBex
     {
         private string _expiryDate;
         /// <summary>
-        /// Units are stored through this column; setting them persists the change.
+        /// Units are stored through the consumableUnits column; setting them persists the change.
         /// </summary>
-        [DBColumnSchema]
         private int _consumableUnits;
 
 
@@ -79,6 +78,7 @@ namespace GalreBex
         public string receipt { get; set; }
 
 
+        [DBColumnSchema]
         [JsonProperty("consumableUnits")]
         [XmlElement("consumableUnits")]
         public int consumableUnits 

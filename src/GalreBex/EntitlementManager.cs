@@ -284,7 +284,7 @@ namespace GalreBex
 
             try
             {
-                var reader = this.Database.ExecuteQuery(q);
+                var reader = Database.ExecuteQuery(q);
 
                 // A failed query is logged and gives back whatever IDs were gathered before it
                 // failed.

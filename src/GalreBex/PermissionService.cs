@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Plugin.DeviceInfo;
 using Xamarin.Essentials;
 
 namespace GalreBex

@@ -77,7 +77,7 @@ namespace GalreBex
             Image tileThumbImg = new Image() { HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalOptions = LayoutOptions.CenterAndExpand, Aspect=Aspect.AspectFit };
             tileThumbImg.SetBinding(Image.SourceProperty, "tile.thumbnailImage.filePath");
             // Fixed 8-wide slot at the row's end holding the tap hint image.
-            ContentView cv = new ContentView() { WidthRequest = 8, MinimumWidthRequest = 8, Content=tapImage, HorizontalOptions = LayoutOptions.End };
+            Xamarin.Forms.ContentView cv = new Xamarin.Forms.ContentView() { WidthRequest = 8, MinimumWidthRequest = 8, Content=tapImage, HorizontalOptions = LayoutOptions.End };
 
             imgContainer = new StackLayout() { Orientation = StackOrientation.Horizontal, HeightRequest = 90, WidthRequest = 100, MinimumWidthRequest = 100 };
             imgContainer.Children.Add(tileThumbImg);

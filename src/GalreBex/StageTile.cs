@@ -7,7 +7,6 @@ using Android.Webkit;
 using Android.Widget;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using PriviNix.Core;
 
 namespace GalreBex
 {

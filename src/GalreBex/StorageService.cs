@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Xamarin.Forms;
-using GalreBex.Models;
 
 namespace GalreBex
 {

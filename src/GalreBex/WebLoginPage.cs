@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
-using GalreBex.ViewModels.Tabs;
 
 namespace GalreBex
 {

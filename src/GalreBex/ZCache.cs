@@ -207,7 +207,9 @@ namespace GalreBex
                 // Loads the whole table first so the group reflects every row, not only rows
                 // cached so far.
                 TableControl.CacheAll();
-                cache.Item1.TryGetValue((object)id, out var objs);
+                HashSet<T> objs = null;
+                if (id != null)
+                    cache.Item1.TryGetValue(id, out objs);
                 // An unknown value returns a fresh empty set, so changing it does not alter the
                 // cache.
                 return objs ?? new HashSet<T>();
@@ -303,7 +305,11 @@ namespace GalreBex
                 var cache = UniqueObjectCache.Item1;
                 var func = UniqueObjectCache.Item2;
 
-                cache.Add(func(obj), obj);
+                // A row without a value, such as the default tile without a uuid, cannot be found
+                // by that value and is left out of this map.
+                var key = func(obj);
+                if (key != null)
+                    cache.Add(key, obj);
             }
 
             foreach (var cacheTuple in GroupedIntegralCaches)
@@ -327,6 +333,8 @@ namespace GalreBex
                 var func = cacheTuple.Value.Item2;
 
                 var id = func(obj);
+                if (id == null)
+                    continue;
 
                 if (!cache.TryGetValue(id, out var objs))
                 {
@@ -345,7 +353,8 @@ namespace GalreBex
                 if (UniqueObjectCache != null)
                 {
                     var uccId = UniqueObjectCache.Item2(obj);
-                    UniqueObjectCache.Item1.Remove(uccId);
+                    if (uccId != null)
+                        UniqueObjectCache.Item1.Remove(uccId);
                 }
 
                 foreach (var t in GroupedIntegralCaches)
@@ -359,9 +368,9 @@ namespace GalreBex
                 foreach (var t in GroupedObjectCaches)
                 {
                     var thi = t.Value.Item1;
-                    var id = t.Value.Item2;
+                    var id = t.Value.Item2(obj);
 
-                    if (thi.TryGetValue(id(obj), out var objs))
+                    if (id != null && thi.TryGetValue(id, out var objs))
                         objs.Remove(obj);
                 }
             }
@@ -390,9 +399,9 @@ namespace GalreBex
                 foreach (var t in GroupedObjectCaches)
                 {
                     var thi = t.Value.Item1;
-                    var id = t.Value.Item2;
+                    var id = t.Value.Item2(obj);
 
-                    if (thi.TryGetValue(id(obj), out var objs))
+                    if (id != null && thi.TryGetValue(id, out var objs))
                         objs.Remove(obj);
                 }
             }

@@ -22,7 +22,7 @@ namespace PriviNix
 
 		public async Task RestorePurchases()
 		{
-			await using var session = await AppStoreService.AppStoreSession.Start();
+			await using var session = await GalreBex.Utilities.AppStoreService.AppStoreSession.Start();
 			var purchases = await CrossInAppBilling.Current.GetPurchasesAsync(ItemType.Subscription);
 		}
 
@@ -59,12 +59,12 @@ namespace PriviNix
 
         bool ValidateReceipt(string receiptData, string signature)
         {
-            string key1 = InAppBillingSecurity.TransformString("", 1);
-            string key2 = InAppBillingSecurity.TransformString("", 2);
-            string key3 = InAppBillingSecurity.TransformString("", 3);
+            string key1 = InAppBillingImplementation.InAppBillingSecurity.TransformString("", 1);
+            string key2 = InAppBillingImplementation.InAppBillingSecurity.TransformString("", 2);
+            string key3 = InAppBillingImplementation.InAppBillingSecurity.TransformString("", 3);
             string base64key = key1 + key2 + key3;
 
-            var verified = InAppBillingSecurity.VerifyPurchase(base64key, receiptData, signature);
+            var verified = InAppBillingImplementation.InAppBillingSecurity.VerifyPurchase(base64key, receiptData, signature);
             return verified;
         }
 

@@ -1,0 +1,11 @@
+using System;
+
+namespace GalreBex
+{
+    public class DownloadException : Exception
+    {
+        public DownloadException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalreBex
+{
+    public interface IHybridWebViewContainer
+    {
+        HybridWebView WebView { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace GalreBex
+{
+    public interface IUuidService
+    {
+        /// <summary>
+        /// A stable identifier of this device.
+        /// </summary>
+        string DeviceID { get; }
+    }
+}

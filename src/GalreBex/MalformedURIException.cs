@@ -1,0 +1,11 @@
+using System;
+
+namespace GalreBex
+{
+    public class MalformedURIException : Exception
+    {
+        public MalformedURIException(string message) : base(message)
+        {
+        }
+    }
+}

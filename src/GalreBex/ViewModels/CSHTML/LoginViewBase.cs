@@ -1,0 +1,6 @@
+namespace GalreBex.ViewModels.CSHTML
+{
+    public abstract class LoginViewBase : RazorTemplateBase
+    {
+    }
+}
