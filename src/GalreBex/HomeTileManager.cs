@@ -20,8 +20,8 @@ namespace GalreBex
             {
                 if (_OrderedHomeTiles == null)
                 {
-                    // Cached and deferred: the query reruns the sort on each enumeration, but the
-                    // cache is only dropped when an update deletes tiles.
+                    // Cached and deferred: the query reruns the sort on each enumeration, and the
+                    // cache is dropped when an update arrives.
                     _OrderedHomeTiles = GetAllObjects().OrderBy((ht) => ht.priorityOrder);
                 }
 
@@ -42,9 +42,8 @@ namespace GalreBex
 
         public override void MergeUpdate(DBCollection<HomeTile> UpdatedModel = null)
         {
-            // Only deletions clear the cache here; added or changed tiles reuse the existing
-            // cached query.
-            if (UpdatedModel != null && UpdatedModel.ObjectIDsToDelete.Count > 0)
+            // Any update clears the cache, so added, changed and deleted home tiles are all seen.
+            if (UpdatedModel != null)
             {
                 _OrderedHomeTiles = null;
             }

@@ -397,9 +397,10 @@ namespace GalreBex
                 if (UnzipTask == null || DownloadCanceller.IsCancellationRequested)
                 {
                     CancellationTokenSource newCanceller = new CancellationTokenSource();
+                    Task newUnzipTask = new Task(() => UnzipResource(newCanceller));
                     DownloadCanceller = newCanceller;
-                    DownloadTask = new Task(() => DownloadResource(newCanceller).Wait());
-                    UnzipTask = new Task(() => UnzipResource(newCanceller));
+                    DownloadTask = new Task(() => DownloadResource(newCanceller, newUnzipTask).Wait());
+                    UnzipTask = newUnzipTask;
                     SetDownloadStatus(FileDownloadStatus.Queued);
                 }
                 // The download task is handed to the queue on every call, even when the pair is
@@ -442,7 +443,7 @@ namespace GalreBex
             }
         }
 
-        private async Task DownloadResource(CancellationTokenSource canceller)
+        private async Task DownloadResource(CancellationTokenSource canceller, Task unzipTask)
         {
             // Skips when the file is already in place, or when another run is in progress or
             // paused.
@@ -459,7 +460,7 @@ namespace GalreBex
                     string credentials = XMLUtil.SerializeObject<GalreBex.Utilities.Authentication.Credentials>(Authentication.Subscriber);
                     HttpRequest request = new HttpRequest
                     {
-                        UriString = string.Format("{0}/{1}/{2}", AppSettings.CONTENT_API_BASE_URL, "v2/app/request/getResource", resourceUUID),
+                        UriString = Path.Combine(AppSettings.CONTENT_API_BASE_URL, AppSettings.GET_RESOURCE_ENDPOINT, resourceUUID),
                         PostData = credentials,
                         SendingSensitiveData = false
                     };
@@ -509,9 +510,9 @@ namespace GalreBex
                 }
                 finally
                 {
-                    // The unzip task is always started, so callers awaiting the task from
-                    // DownloadResources finish even after a failure.
-                    UnzipTask.Start();
+                    // The pair's own unzip task is always started, so callers awaiting the task
+                    // from DownloadResources finish even after a failure.
+                    unzipTask.Start();
                 }
             }
         }
@@ -526,7 +527,9 @@ namespace GalreBex
                 {
                     if (canceller.IsCancellationRequested)
                     {
-                        SetDownloadStatus(FileDownloadStatus.Cancelled);
+                        // A download the server refused stays Forbidden rather than Cancelled.
+                        if (FileDownloadStatus != FileDownloadStatus.Forbidden)
+                            SetDownloadStatus(FileDownloadStatus.Cancelled);
                     }
                     else
                     {

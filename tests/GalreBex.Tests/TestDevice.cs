@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -7,8 +8,8 @@ using Xunit;
 namespace GalreBex.Tests
 {
     /// <summary>
-    /// The phone the tests run on: a home folder of its own, the platform as MainActivity sets it
-    /// up, and a fresh database for each test that asks for one.
+    /// The phone the tests run on: a home folder of its own, and the platform and services as
+    /// MainActivity sets them up. Each test that asks gets an empty app directory and database.
     /// </summary>
     public static class TestDevice
     {
@@ -21,14 +22,24 @@ namespace GalreBex.Tests
             Environment.SetEnvironmentVariable("HOME", Home);
             Xamarin.Essentials.Platform.Init(new PriviNix.MainActivity(), null);
             Xamarin.Forms.Platform.Android.Forms.Init(Android.App.Application.Context, null);
+            typeof(PriviNix.MainActivity).GetMethod("RegisterServices", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
         }
 
         /// <summary>
-        /// Opens an empty database and forgets the signed-in user of the last one.
+        /// Empties the app directory, opens a new database there and forgets the model and the
+        /// signed-in user of the last test.
         /// </summary>
         public static void NewDatabase()
         {
+            foreach (var entry in new DirectoryInfo(AppSettings.AppDirectory).EnumerateFileSystemInfos())
+            {
+                if (entry is DirectoryInfo folder)
+                    folder.Delete(true);
+                else
+                    entry.Delete();
+            }
             Database.InitializeNewDatabase(Path.Combine(AppSettings.AppDirectory, Guid.NewGuid().ToString("N") + ".sqlite"));
+            App.model = null;
             Authentication.Initialize().Wait();
         }
     }
