@@ -166,6 +166,8 @@ namespace GalreBex
             backupAppID = AppSettings.AppID;
 
             AppSettings.AppID = $"com.example.apphub.{serverName}";
+            Database.InitializeNewDatabase(AppSettings.DatabaseFilePath);
+            Parameters.ClearPreFlight();
             AppSettings.ENTITLEMENT_BASE_URL = "https://" + serverName + ".apphub.example";
             AppSettings.CONTENT_API_BASE_URL = "https://" + serverName + "-cc.apphub.example";
 
@@ -191,6 +193,7 @@ namespace GalreBex
                 await Authentication.Reset();
 
                 AppSettings.AppID = backupAppID;
+                Database.InitializeNewDatabase(AppSettings.DatabaseFilePath);
                 AppSettings.ENTITLEMENT_BASE_URL = "https://dev.apphub.example";
                 AppSettings.CONTENT_API_BASE_URL = "https://dev-cc.apphub.example";
 
@@ -207,6 +210,8 @@ namespace GalreBex
                 Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     Current.MainPage = RootPage;
+                    // The loading page shown above is not needed for the saved app.
+                    Navigation.PopModalAsync(false);
                 });
 
                 // Sign-in starts again in the background after the saved page is shown.

@@ -53,7 +53,8 @@ namespace GalreBex
                 BackgroundColor = Color.Transparent,
                 IsPullToRefreshEnabled = true
             };
-            listView.RefreshCommand = new Command(RefreshList);
+            // Starting a refresh runs this command, so filtering may start one too.
+            listView.RefreshCommand = new Command(Reload);
             listView.ItemTapped += (sender, e) =>
             {
                 listView.SelectedItem = null;
@@ -86,17 +87,17 @@ namespace GalreBex
             listView.ItemsSource = ListCollection;
         }
 
-        private void RefreshList()
+        private void Reload()
         {
             AllItems = GetRefreshContent().ToList();
-            FilterLocations(searchBar.Text);
+            FilterList(searchBar.Text);
             listView.IsRefreshing = false;
         }
 
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            RefreshList();
+            listView.BeginRefresh();
         }
     }
 }

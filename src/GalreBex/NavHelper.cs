@@ -75,14 +75,15 @@ namespace GalreBex
             {
                 try
                 {
+                    // The root goes in first, also under a loading page shown while it was rebuilt,
+                    // so its navigation sees that page.
+                    if (Application.Current.MainPage != App.RootPage)
+                        Application.Current.MainPage = App.RootPage;
                     // If we came from the Splash screen, we must go back to the home screen,
                     //   Technically this is reached sometimes when navigating back since the root is always fixed
                     if (CanGoBack
                        && (currentPage is SplashLoader))
                         NavHelper.GoBack(false);
-                    // Otherwise refresh or root
-                    else
-                        Application.Current.MainPage = App.RootPage;
                         
                 }
                 catch(Exception e)
@@ -104,11 +105,12 @@ namespace GalreBex
                 if (Application.Current.MainPage is SplashLoader)
                     return;
                 // With no main page yet the loader becomes the main page itself; otherwise it is
-                // pushed modally without animation and without a wrapping navigation bar.
+                // pushed modally without animation and without a wrapping navigation bar, at once,
+                // so it is on screen before anything the app queues after it.
                 if (Application.Current.MainPage == null)
                     Application.Current.MainPage = new SplashLoader();
                 else
-                    NavHelper.NavToModal(new SplashLoader(), false, false);
+                    Application.Current.MainPage.Navigation.PushModalAsync(new SplashLoader(), false);
             });
         }
 
@@ -220,14 +222,15 @@ namespace GalreBex
         /// <returns>The currently displayed page on the navigation or modal stack.</returns>
         public static Page CurrentDisplayedPage()
         {
-            // If for some reason the main page hasn't even been set yet,
-            if (App.RootPage == null && Application.Current.MainPage != null)
-                return Application.Current.MainPage;
-
             // For modal navigation, like popups, we use pushmodal and then remove pages after them if needed.
+            // This comes first, so a loading page shown modally while the root is rebuilt is found.
             if (App.Navigation?.ModalStack?.Count != 0
                 && App.Navigation?.ModalStack?.Count > 0)
                 return App.Navigation?.ModalStack[App.Navigation.ModalStack.Count - 1];
+
+            // If for some reason the main page hasn't even been set yet,
+            if (App.RootPage == null && Application.Current.MainPage != null)
+                return Application.Current.MainPage;
 
             // Otherwise
             if (NavigationStack != null)
@@ -334,14 +337,11 @@ namespace GalreBex
                     {
                         int modalCount = App.Navigation?.ModalStack?.Count ?? 0;
 
-                        // A modal page is showing, so open it modally and replace the previous one
+                        // A modal page is showing, so close it and open the new one modally in its place
                         if (modalCount > 0)
                         {
+                            await App.Navigation.PopModalAsync(false);
                             NavToModal(newPage);
-                            // Computed from the count read before NavToModal, whose push is queued
-                            // onto the main thread and has not run yet, so modalCount - 2 refers
-                            // to the stack as it was; with modalCount 1 the index is -1.
-                            App.Navigation.RemovePage(App.Navigation?.ModalStack?[modalCount - 2]);
                         }
                         else
                         {
@@ -405,6 +405,9 @@ namespace GalreBex
         // Shortcut Navigation functions
         public static void NavToModal(Page newPage, bool animate = true, bool hasBackButton = true)
         {
+            // Tile pages that open no page, such as instructions, come as null.
+            if (newPage == null)
+                return;
             Device.BeginInvokeOnMainThread(() =>
             {
                 // Wrap it in a nav page if it doesn't have one
@@ -506,14 +509,11 @@ namespace GalreBex
                     {
                         int modalCount = App.Navigation?.ModalStack?.Count ?? 0;
 
-                        // A modal page is showing, so open it modally and replace the previous one
+                        // A modal page is showing, so close it and open the new one modally in its place
                         if (modalCount > 0)
                         {
+                            await App.Navigation.PopModalAsync(false);
                             NavToModal(page);
-                            // Uses the modal count captured before NavToModal queues its push, so
-                            // the index refers to the stack before the new modal lands; a single
-                            // open modal gives index -1.
-                            App.Navigation.RemovePage(App.Navigation?.ModalStack?[modalCount - 2]);
                         }
                         else
                         {

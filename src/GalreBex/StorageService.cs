@@ -108,6 +108,12 @@ namespace GalreBex
             // A missing folder is skipped instead of throwing.
             if (directory.Exists)
             {
+                // Files go too, so a folder that is kept is left empty.
+                foreach (FileInfo file in directory.EnumerateFiles())
+                {
+                    file.Delete();
+                }
+
                 foreach (DirectoryInfo dir in directory.EnumerateDirectories())
                 {
                     RecursiveDelete(dir, true, false);

@@ -22,7 +22,7 @@ namespace GalreBex
                             "height: calc((50vw - ${P}vw) + 2 * (${P}vw - ${P}vw));" +
                             "} " +
                             ".defaultTileStyle.tile { " +
-                            "background - color: #32D0D1; " +
+                            "background-color: #32D0D1; " +
                             "padding: 1%; " +
                             "} " +
                             ".defaultTileStyle .heading { " +
