@@ -245,9 +245,9 @@ namespace GalreBex
 
             if (entitlements != null && entitlements.Any())
             {
-                // Deleted or expired records are skipped; with several records for the SKU, any
-                // live one counts.
-                entitlement = entitlements.FirstOrDefault(e => !e.deleted && !e.IsExpired);
+                // Deleted or expired records, and those of another user, are skipped; with several
+                // records for the SKU, any live one counts.
+                entitlement = entitlements.FirstOrDefault(e => !e.deleted && !e.IsExpired && e.IsAvailableToUser);
             }
 
             return entitlement;

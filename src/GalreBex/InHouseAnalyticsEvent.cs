@@ -9,7 +9,7 @@ namespace GalreBex
 	public class InHouseAnalyticsEvent
 	{
 		[XmlElement("tileID")]
-		public readonly long? tileID;		// Optional.
+		public long? tileID;		// Optional.
 
 		[XmlIgnore]
 		public Tile tile { get; set; }          // Optional.
@@ -21,9 +21,9 @@ namespace GalreBex
 		public string searchTerm { get; set; } = "";              // Optional, when the event is a search we can use this parameter to record the searchString
 
 		[XmlElement("eventType")]
-		public readonly EventCategory eventType;	// Required,  this will help you categorize your event
+		public EventCategory eventType;	// Required,  this will help you categorize your event
 		[XmlElement("eventTimestamp")]
-		public readonly string eventTimestamp;  // Required, this tells us when the event was fired
+		public string eventTimestamp;  // Required, this tells us when the event was fired
 		[XmlElement("eventName")]
 		public string eventName;        // Optional
 		[XmlElement("customData")]
@@ -57,6 +57,7 @@ namespace GalreBex
 		public InHouseAnalyticsEvent(EventCategory eventType, Tile tile) : this(eventType)
         {
 			this.tile = tile;
+			this.tileID = tile?.tileID;
         }
 
 		public InHouseAnalyticsEvent(EventCategory eventType, string eventName, Dictionary<string, object> parameters) : this(eventType)

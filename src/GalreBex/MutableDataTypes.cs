@@ -379,9 +379,13 @@ namespace GalreBex
             }
         }
 
+        /// <summary>
+        /// An owner that does not change is not written, so the record stays as it was.
+        /// </summary>
         public void TakeOwnership(string user)
         {
-			this.username = user;
+			if (this.username != user)
+				this.username = user;
         }
 
         public void PersistMutations()
@@ -634,8 +638,9 @@ namespace GalreBex
 				if(existingPA == null)
 				{
 					existingPA = new PolicyAcceptance(policyTile);
-					this.SaveRecord(existingPA);
+					// Caching reads the ID, which makes the acceptance's negative ID before it is saved.
 					this.CacheObject(existingPA);
+					this.SaveRecord(existingPA);
 				}
 
 				return existingPA;

@@ -11,6 +11,7 @@
 // program); what the server learns (users, tokens, accounts, events) is kept in its "state" folder.
 using System;
 using System.IO;
+using System.Text.Json;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -33,6 +34,7 @@ namespace ReplacementServer
             string data = Path.GetFullPath(builder.Configuration["data"] ?? Path.Combine(AppContext.BaseDirectory, "data"));
             var users = new Users(data);
             var content = new ContentService(data, users);
+            var accounts = new AccountService(data);
 
             app.MapPost("/{host}/v2/app/request/getApplicationUpdates", (string host, HttpRequest request) =>
                 Run(content.AppFor(host), name => Task.FromResult(Results.Content(content.Updates(name, request.Query["since"]), "application/xml"))));
@@ -40,6 +42,51 @@ namespace ReplacementServer
                 Run(content.AppFor(host), async name => content.Resource(name, uuid, users.FromRequest(request, await ReadBody(request)))));
             app.MapGet("/{host}/pages/{file}", (string host, string file) =>
                 Run(content.AppFor(host), name => Task.FromResult(content.Page(name, file))));
+
+            app.MapPost("/{host}/ws/v2/accountSync", (string host, HttpRequest request) =>
+                Run(EntitlementHost(host), async _ =>
+                {
+                    string body = await ReadBody(request);
+                    var user = users.FromRequest(request, XmlCredentials(body));
+                    return user == null ? Results.Unauthorized() : Results.Content(accounts.Sync(user, body), "application/xml");
+                }));
+            app.MapPost("/{host}/ws/SaveAppEvents", (string host, HttpRequest request) =>
+                Run(EntitlementHost(host), async _ =>
+                {
+                    accounts.SaveEvents(await ReadBody(request));
+                    return Results.Ok();
+                }));
+
+            // The auth service, with AuthMicro's JSON.
+            const string auth = "/auth.example/api/auth/Users/";
+            app.MapPost(auth + "authenticate", async (HttpRequest request) =>
+            {
+                var login = await Json(request);
+                string token = users.SignIn(Text(login, "userName"), Text(login, "password"), out var user);
+                return token == null ? Results.Unauthorized() : Answer(token, user);
+            });
+            app.MapPost(auth + "register", async (HttpRequest request) =>
+            {
+                var details = await Json(request);
+                string token = users.Register(new User
+                {
+                    UserName = Text(details, "userName"),
+                    Password = Text(details, "password"),
+                    FirstName = Text(details, "firstName"),
+                    LastName = Text(details, "lastName")
+                }, out var user);
+                return token == null ? Results.Conflict() : Answer(token, user);
+            });
+            app.MapPost(auth + "refresh", async (HttpRequest request) =>
+            {
+                string token = users.Refresh(Text(await Json(request), "token"), out var user);
+                return token == null ? Results.Unauthorized() : Answer(token, user);
+            });
+            app.MapGet(auth + "signout", (HttpRequest request) =>
+            {
+                users.SignOut(request.Headers.Authorization.ToString());
+                return Results.Ok();
+            });
             return app;
         }
 
@@ -49,6 +96,37 @@ namespace ReplacementServer
         private static Task<IResult> Run(string app, Func<string, Task<IResult>> handler)
         {
             return app == null ? Task.FromResult(Results.NotFound()) : handler(app);
+        }
+
+        private static string EntitlementHost(string host)
+        {
+            return host == "entitlements.example" || host.EndsWith(".apphub.example") && !host.EndsWith("-cc.apphub.example") ? host : null;
+        }
+
+        private static string XmlCredentials(string accountXml)
+        {
+            var credentials = System.Xml.Linq.XElement.Parse(accountXml).Element("credentials");
+            return credentials == null ? "" : credentials.ToString();
+        }
+
+        private static IResult Answer(string token, User user)
+        {
+            return Results.Json(new
+            {
+                token,
+                expiry = DateTime.UtcNow.AddHours(1),
+                user = new { id = user.Id, userName = user.UserName, firstName = user.FirstName, email = user.UserName }
+            });
+        }
+
+        private static async Task<JsonElement> Json(HttpRequest request)
+        {
+            return JsonDocument.Parse(await ReadBody(request)).RootElement;
+        }
+
+        private static string Text(JsonElement json, string name)
+        {
+            return json.TryGetProperty(name, out var value) && value.ValueKind == JsonValueKind.String ? value.GetString() : null;
         }
 
         private static async Task<string> ReadBody(HttpRequest request)

@@ -119,9 +119,9 @@ namespace GalreBex.Utilities.Authentication
                 AcceptedPolicies.Username = this.Credentials.Username;
                 Alarms.Username = this.Credentials.Username;
 
-                // Only objects that still carry a username are taken over, so objects already
-                // owned by the Uuid are left alone.
-                foreach (var obj in this.GetObjects().Where(o => !string.IsNullOrEmpty(o.username)))
+                // Only objects that still carry this user's username are taken over, so objects
+                // already owned by the Uuid, and other users' objects, are left alone.
+                foreach (var obj in this.GetObjects().Where(o => !string.IsNullOrEmpty(o.username) && o.username == this.Credentials.Username))
                 {
                     obj.TakeOwnership(this.Credentials.Uuid);
                 }

@@ -1,0 +1,146 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Xml.Linq;
+using Xunit;
+
+namespace GalreBex.Tests
+{
+    public class AccountTests : IDisposable
+    {
+        public AccountTests()
+        {
+            TestServer.ResetData();
+            TestDevice.NewDatabase();
+            AppModel.UpdateModel().Wait();
+        }
+
+        public void Dispose()
+        {
+            if (Authentication.Authenticated)
+                Authentication.SignOut().Wait();
+            UserSettings.AllowTracking = true;
+        }
+
+        private static Exception Inner(Exception e) => e is AggregateException a ? a.InnerException : e;
+
+        [Fact]
+        public void SignInRenewsAfterRefusalAndSignsOut()
+        {
+            int changes = 0;
+            EventHandler counter = (sender, e) => changes++;
+            Authentication.AuthStateChanged += counter;
+            try
+            {
+                var refused = Inner(Record.Exception(() => Authentication.SignIn("alice@example.com", "wrong").Wait()));
+                Assert.Equal(HttpStatusCode.Unauthorized, ((CommunicationErrorException)refused).ErrorCode);
+                Assert.False(Authentication.Authenticated);
+
+                Authentication.SignIn("alice@example.com", "alice-pass").Wait();
+                Assert.True(Authentication.Authenticated);
+                Assert.Equal("alice@example.com", Authentication.Subscriber.Username);
+                Assert.Equal(1, changes);
+
+                // The server no longer knows this token; the next call renews it and is sent again.
+                Authentication.Subscriber.AuthToken = "expired";
+                Authentication.Sync().Wait();
+                Assert.NotEqual("expired", Authentication.Subscriber.AuthToken);
+                Assert.NotNull(Parameters.GetParameter(Parameter.DateTimeAccountSynced));
+
+                Authentication.SignOut().Wait();
+                Assert.False(Authentication.Authenticated);
+                Assert.Equal(2, changes);
+                Assert.Equal("", LoadedUsername());
+            }
+            finally
+            {
+                Authentication.AuthStateChanged -= counter;
+            }
+        }
+
+        private static string LoadedUsername()
+        {
+            var stored = new Utilities.Authentication.Credentials();
+            stored.LoadFromDB();
+            return stored.Username;
+        }
+
+        [Fact]
+        public void SyncUploadsFavouritesAndDeletionsAndBringsThemBack()
+        {
+            Authentication.SignIn("bob@example.com", "bob-pass").Wait();
+            var guide = App.model.Tiles.GetObjectByID(2L);
+            guide.ToggleFavourite();
+            Assert.True(Authentication.CurrentAccount.Favourites.GetUnsyncedObjects().Single().ID < 0);
+
+            Authentication.Sync().Wait();
+
+            var synced = Authentication.CurrentAccount.Favourites.GetAllObjects().Single();
+            Assert.True(synced.ID > 0);
+            Assert.True(synced.synced);
+            Assert.True(guide.IsFavourite);
+
+            // A new phone: the favourite comes back from the server.
+            TestDevice.NewDatabase();
+            AppModel.UpdateModel().Wait();
+            Authentication.SignIn("bob@example.com", "bob-pass").Wait();
+            guide = App.model.Tiles.GetObjectByID(2L);
+            Assert.True(guide.IsFavourite);
+
+            guide.ToggleFavourite();
+            Assert.NotEmpty(Authentication.CurrentAccount.Favourites.GetDeletedObjectIDs());
+            Authentication.Sync().Wait();
+            Assert.Empty(Authentication.CurrentAccount.Favourites.GetDeletedObjectIDs());
+            Assert.Empty(new FavouritesManager().GetAllObjects());
+        }
+
+        [Fact]
+        public void EntitledTileOpensOnlyForTheEntitledUser()
+        {
+            var premium = App.model.Tiles.GetObjectByID(5L);
+            Assert.True(premium.IsEntitledForVisibility);
+            Assert.False(premium.IsEntitledForAccess);
+
+            Authentication.SignIn("bob@example.com", "bob-pass").Wait();
+            Assert.False(premium.IsEntitledForAccess);
+            Authentication.SignOut().Wait();
+
+            Authentication.SignIn("alice@example.com", "alice-pass").Wait();
+            Assert.True(premium.IsEntitledForAccess);
+            var resource = premium.LinkedContent.BlobResource;
+            Assert.True(resource.DownloadResources(true).Wait(TimeSpan.FromSeconds(30)));
+            Assert.Equal(FileDownloadStatus.Completed, resource.FileDownloadStatus);
+
+            Authentication.SignOut().Wait();
+            Assert.False(premium.IsEntitledForAccess);
+        }
+
+        [Fact]
+        public void AnalyticsQueueDispatchesAtTheThresholdDropsOldEventsAndStopsWhenTrackingIsOff()
+        {
+            string events = Path.Combine(TestServer.Data, "state", "events.xml");
+            int Sent() => File.Exists(events) ? XElement.Load(events).Elements("event").Count() : 0;
+            int Queued() => File.Exists(AppSettings.analyticsQueueFilePath) ? XElement.Load(AppSettings.analyticsQueueFilePath).Elements("event").Count() : 0;
+            var guide = App.model.Tiles.GetObjectByID(2L);
+            int before = Sent();
+
+            File.WriteAllText(AppSettings.analyticsQueueFilePath, $"<events><event><eventType>Opened</eventType><eventTimestamp>{DateUtil.ToSqlDateString(DateTime.UtcNow.AddDays(-20))}</eventTimestamp></event></events>");
+            AnalyticsService.TrackEvent(EventCategory.TileNavigation, guide).Wait();
+            Assert.Equal(1, Queued());
+
+            for (int i = 1; i < AppSettings.AnalyticsDispatchThreshold; i++)
+                AnalyticsService.TrackEvent(EventCategory.TileNavigation, guide).Wait();
+            Assert.Equal(0, Queued());
+            Assert.Equal(before + AppSettings.AnalyticsDispatchThreshold, Sent());
+            var last = XElement.Load(events).Elements("event").Last();
+            Assert.Equal("TileNavigation", (string)last.Element("eventType"));
+            Assert.Equal("2", (string)last.Element("tileID"));
+            Assert.NotEmpty((string)last.Element("eventTimestamp"));
+
+            UserSettings.AllowTracking = false;
+            AnalyticsService.TrackEvent(EventCategory.TileNavigation, guide).Wait();
+            Assert.Equal(0, Queued());
+        }
+    }
+}
