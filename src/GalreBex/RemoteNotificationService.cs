@@ -36,10 +36,11 @@ namespace GalreBex
 
                 // The payload may lack additionalData or either key; each missing one passes as
                 // null to RegisterNotification.
-                var action = data?["action"]?.ToString();
-                var lastSync = data?["lastSyncDate"]?.ToString();
+                object action = null, lastSync = null;
+                data?.TryGetValue("action", out action);
+                data?.TryGetValue("lastSyncDate", out lastSync);
 
-                LaunchManager.RegisterNotification(action, lastSync);
+                LaunchManager.RegisterNotification(action?.ToString(), lastSync?.ToString());
             }
 
             catch (Exception e)

@@ -47,7 +47,7 @@ namespace PriviNix
         /// </summary>
         public void Error(string msg, Exception ex)
         {
-            Log.Error(msg, ex);
+            Log.Error(ex, msg);
         }
 
         public void Error(string msg)
@@ -57,7 +57,7 @@ namespace PriviNix
 
         public void Fatal(string msg, Exception ex)
         {
-            Log.Fatal(msg, ex);
+            Log.Fatal(ex, msg);
         }
 
         public void Fatal(string msg)
@@ -67,7 +67,7 @@ namespace PriviNix
 
         public void Warning(string msg, Exception ex)
         {
-            Log.Warning(msg, ex);
+            Log.Warning(ex, msg);
         }
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace PriviNix
 
         public void Debug(string msg, Exception ex)
         {
-            Log.Debug(msg, ex);
+            Log.Debug(ex, msg);
         }
 
         public void Debug(string msg)
@@ -91,7 +91,7 @@ namespace PriviNix
 
         public void Information(string msg, Exception ex)
         {
-            Log.Information(msg, ex);
+            Log.Information(ex, msg);
         }
 
         public void Information(string msg)

@@ -765,7 +765,6 @@ namespace Android.Provider
                 public const string EventTimezone = "eventTimezone";
                 public const string EventEndTimezone = "eventEndTimezone";
                 public const string HasAlarm = "hasAlarm";
-                public const string AccessLevel = "accessLevel";
             }
         }
 

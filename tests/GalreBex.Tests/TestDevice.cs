@@ -23,6 +23,8 @@ namespace GalreBex.Tests
             Xamarin.Essentials.Platform.Init(new PriviNix.MainActivity(), null);
             Xamarin.Forms.Platform.Android.Forms.Init(Android.App.Application.Context, null);
             typeof(PriviNix.MainActivity).GetMethod("RegisterServices", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            LocalNotificationService.Initialize();
+            RemoteNotificationService.Initialize();
         }
 
         /// <summary>

@@ -34,7 +34,8 @@ namespace PriviNix.Utilities
 
 				foreach (var n in nsCookies) {
 					try {
-						var ss = n.Split ('=');
+						// Only the first '=' separates the name, as values may hold '=' too.
+						var ss = n.Split ('=', 2);
 
 						var key = ss[0].Trim();
 						var val = "";
@@ -63,9 +64,11 @@ namespace PriviNix.Utilities
         public Task PersistCookies (Uri uri=null)
         {
             var cookieManager = CookieManager.Instance;
-			foreach (Cookie c in Container.GetCookies (uri)) {
+			// Without an address every cookie is kept, each for its own domain.
+			var cookies = uri == null ? Container.GetAllCookies () : Container.GetCookies (uri);
+			foreach (Cookie c in cookies) {
 				var header = c.ToHeaderString ();
-				cookieManager.SetCookie (uri.ToString(), header);
+				cookieManager.SetCookie ((uri ?? new Uri ("https://" + c.Domain.TrimStart ('.') + c.Path)).ToString(), header);
 			}
 
             return Task.CompletedTask;

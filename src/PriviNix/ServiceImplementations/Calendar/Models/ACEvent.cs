@@ -115,8 +115,6 @@ namespace PriviNix.ServiceImplementations.Calendar.Models
             var values = new ContentValues();
 
             values.Put(CalendarContract.Events.InterfaceConsts.CalendarId, appCal.Id);
-            // This stores the calendar id in the access level column.
-            values.Put(CalendarContract.Events.InterfaceConsts.AccessLevel, appCal.Id);
             values.Put(CalendarContract.Events.InterfaceConsts.Title, calEvent.Subject);
             values.Put(CalendarContract.Events.InterfaceConsts.Description, calEvent.Note);
             // Times are stored as UTC epoch milliseconds; DateTimeOffset conversion makes the

@@ -139,8 +139,9 @@ namespace PriviNix.ServiceImplementations.Notifications.Local
         public void Show(int id, string title, string message)
         {
             var intent = new Intent(Application.Context, typeof(MainActivity));
-            // The notification id doubles as the request code.
-            var pendingIntent = Android.App.PendingIntent.GetBroadcast(Android.App.Application.Context, id, intent, Android.App.PendingIntentFlags.UpdateCurrent);
+            // The notification id doubles as the request code; tapping the notification opens the
+            // activity.
+            var pendingIntent = Android.App.PendingIntent.GetActivity(Android.App.Application.Context, id, intent, Android.App.PendingIntentFlags.UpdateCurrent);
 
             var notification = new AndroidX.Core.App.NotificationCompat.Builder(Application.Context, channelId)
                 .SetContentIntent(pendingIntent)
