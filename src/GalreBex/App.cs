@@ -144,6 +144,8 @@ namespace GalreBex
         public static async Task Reset()
         {
             NavHelper.DisplayLoadPage();
+            // The old root page goes with the old data and stops following sign-in changes.
+            Authentication.AuthStateChanged -= RootPage.Refresh;
             model.Resources.CancelAllDownloads();
             StorageService.CleanDirectory(AppSettings.AppDirectory);
             await Authentication.Reset();

@@ -13,6 +13,10 @@ namespace GalreBex
         private static SqliteCommand Command;
         private static SqliteTransaction CurrentTransaction;
         /// <summary>
+        /// The thread that began the open transaction; only its own queries commit it early.
+        /// </summary>
+        private static Thread TransactionThread;
+        /// <summary>
         /// One transaction is shared across the whole process; there is no nesting, and
         /// BeginTransaction returns the open one.
         /// </summary>
@@ -129,36 +133,50 @@ namespace GalreBex
             }
         }
 
+        /// <summary>
+        /// Transactions are begun and ended under the same lock as commands, so a command running
+        /// on another thread never has the connection closed under it.
+        /// </summary>
         public static SqliteTransaction BeginTransaction()
         {
-            if (CurrentTransaction == null)
+            lock (ReadLock)
             {
-                // The transaction keeps the connection open until commit or rollback, and inner
-                // calls then skip open and close.
-                OpenConnection();
-                CurrentTransaction = Connection.BeginTransaction();
+                if (CurrentTransaction == null)
+                {
+                    // The transaction keeps the connection open until commit or rollback, and inner
+                    // calls then skip open and close.
+                    OpenConnection();
+                    CurrentTransaction = Connection.BeginTransaction();
+                    TransactionThread = Thread.CurrentThread;
+                }
+                return CurrentTransaction;
             }
-            return CurrentTransaction;
         }
         public static void CommitTransaction()
         {
-            if (CurrentTransaction != null)
+            lock (ReadLock)
             {
-                CurrentTransaction.Commit();
-                CurrentTransaction = null;
+                if (CurrentTransaction != null)
+                {
+                    CurrentTransaction.Commit();
+                    CurrentTransaction = null;
+                }
+                // Closes the connection even when no transaction existed.
+                CloseConnection();
             }
-            // Closes the connection even when no transaction existed.
-            CloseConnection();
         }
 
         public static void RollbackTransaction()
         {
-            if (CurrentTransaction != null)
+            lock (ReadLock)
             {
-                CurrentTransaction.Rollback();
-                CurrentTransaction = null;
+                if (CurrentTransaction != null)
+                {
+                    CurrentTransaction.Rollback();
+                    CurrentTransaction = null;
+                }
+                CloseConnection();
             }
-            CloseConnection();
         }
 
         public static int ExecuteNonQuery(string Sql, SqliteParameter[] parameters = null)
@@ -217,11 +235,12 @@ namespace GalreBex
             lock(ReadLock) 
             {
 
-                bool hadTransaction = HasActiveTransaction;
+                bool hadTransaction = HasActiveTransaction && TransactionThread == Thread.CurrentThread;
                 if (hadTransaction) 
                 {
-                    // A pending transaction is committed first, so the query sees those rows, but
-                    // the writes can no longer be rolled back.
+                    // A pending transaction of this thread is committed first, so the query sees
+                    // those rows, but the writes can no longer be rolled back. Another thread's
+                    // transaction is left to that thread.
                     CommitTransaction();
                 }
 
