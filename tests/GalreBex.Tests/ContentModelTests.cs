@@ -33,7 +33,7 @@ namespace GalreBex.Tests
 
             Assert.Same(model, App.model);
             Assert.Equal("Sample Guidelines", model.Defaults.applicationName);
-            Assert.Equal(7, model.Tiles.GetAllObjects().Count());
+            Assert.Equal(8, model.Tiles.GetAllObjects().Count());
             Assert.Equal(Xamarin.Forms.Color.FromHex("#97172F"), model.Colors.ActionBarBackground);
             Assert.Equal(new long[] { 2, 3, 4, 5, 9 }, model.Stages.GetObjectByID(1L).ChildTiles.Select(t => t.ID));
             Assert.Equal("Quick Guide", model.Tiles.GetObjectByID(2L).LinkedContent.title);

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Globalization;
 
 namespace GalreBex.WebJSAPI
 {
@@ -70,10 +71,11 @@ namespace GalreBex.WebJSAPI
             {
                 try
                 {
-                    // TryParse does not throw; an unparsable value becomes 0, so the catch below
-                    // will not see bad input.
-                    double.TryParse(longitude, out var lo);
-                    double.TryParse(latitude, out var la);
+                    // Text that is no number, or a position off the globe, is refused.
+                    if (!double.TryParse(longitude, NumberStyles.Float, CultureInfo.InvariantCulture, out var lo)
+                        || !double.TryParse(latitude, NumberStyles.Float, CultureInfo.InvariantCulture, out var la)
+                        || Math.Abs(lo) > 180 || Math.Abs(la) > 90)
+                        throw new ArgumentException("Not a position: " + longitude + ", " + latitude);
 
                     return new LocationData(lo, la);
                 }
