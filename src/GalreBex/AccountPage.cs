@@ -43,14 +43,13 @@ namespace GalreBex
             };
         }
         /// <summary>
-        /// Filters the entitlements to store purchases only, Google or Apple in-app, and reuses the
-        /// "Entitlements" title.
+        /// Filters the entitlements to store purchases only, Google or Apple in-app.
         /// </summary>
         private GenericListPage<Entitlement> GetPurchasesPage()
         {
             return new GenericListPage<Entitlement>
             {
-                Title = "Entitlements",
+                Title = "Purchases",
                 DataSource = Authentication.CurrentAccount.Entitlements.GetAllObjects().Where(e => e.source == EntitlementSource.GoogleInAppPurchase || 
                                                    e.source == EntitlementSource.AppleInAppPurchase)
             };

@@ -7,8 +7,8 @@ using System.Web;
 namespace GalreBex
 {
     /// <summary>
-    /// Row cell for a saved note. The binding context must expose tile.title, CleanedQuote, text
-    /// and tile.thumbnailImage.filePath, and delete expects it to be an Annotation.
+    /// Row cell for a saved note. The binding context must expose Tile.title, CleanedQuote, Text
+    /// and Tile.ThumbnailImage.FilePath, and delete expects it to be an Annotation.
     /// </summary>
     public class NoteViewCell : ViewCell
     {
@@ -29,7 +29,7 @@ namespace GalreBex
                 FontSize = 18,
                 TextColor = App.model.Colors.ListPageText
             };
-            nameLabel.SetBinding(Label.TextProperty, "tile.title");
+            nameLabel.SetBinding(Label.TextProperty, "Tile.title");
             // Device.OnPlatform takes iOS, Android, WinPhone values in that order, so Android gets
             // a fixed 16 and the others the Small named size. This replaces the 18 set above.
             nameLabel.FontSize = Device.OnPlatform(Device.GetNamedSize(NamedSize.Small, nameLabel), 16, Device.GetNamedSize(NamedSize.Small, nameLabel));
@@ -58,7 +58,7 @@ namespace GalreBex
                 TextColor = App.model.Colors.ListPageText
             };
             UpdateConstraintsBasedOnWidth(noteText);
-            noteText.SetBinding(Label.TextProperty, "text");
+            noteText.SetBinding(Label.TextProperty, "Text");
             noteText.FontSize = Device.OnPlatform(Device.GetNamedSize(NamedSize.Small, noteText), 16, Device.GetNamedSize(NamedSize.Small, noteText));
 
             textDetailStack = new StackLayout()
@@ -75,7 +75,7 @@ namespace GalreBex
             Image tapImage = new Image() { Source = AppSettings.AssetPath + "tap.png", HeightRequest = 14 };
 
             Image tileThumbImg = new Image() { HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalOptions = LayoutOptions.CenterAndExpand, Aspect=Aspect.AspectFit };
-            tileThumbImg.SetBinding(Image.SourceProperty, "tile.thumbnailImage.filePath");
+            tileThumbImg.SetBinding(Image.SourceProperty, "Tile.ThumbnailImage.FilePath");
             // Fixed 8-wide slot at the row's end holding the tap hint image.
             Xamarin.Forms.ContentView cv = new Xamarin.Forms.ContentView() { WidthRequest = 8, MinimumWidthRequest = 8, Content=tapImage, HorizontalOptions = LayoutOptions.End };
 

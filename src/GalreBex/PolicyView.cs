@@ -10,6 +10,7 @@ namespace GalreBex
     {
         private ContentView ContentWebView;
         private PolicyAcceptance policyAcceptance = null;
+        private System.EventHandler acceptHandler;
         private BoxView divider = new BoxView()
         {
             BackgroundColor = App.model.Colors.DefaultInactive,
@@ -143,7 +144,9 @@ namespace GalreBex
             if (policyAcceptance == null)
             {
                 acceptanceLabel.Text = "↓ Scroll to bottom to accept ↓";
-                acceptButton.Clicked += async (object sender, System.EventArgs e) => {
+                // One handler at a time, so Accept runs once however often the view refreshes.
+                acceptButton.Clicked -= acceptHandler;
+                acceptHandler = async (object sender, System.EventArgs e) => {
                     acceptButton.BackgroundColor = App.model.Colors.ButtonPositivePressed;
                     // The short delays let the pressed colour show before acceptance is recorded
                     // and the page is left.
@@ -153,6 +156,7 @@ namespace GalreBex
                     await System.Threading.Tasks.Task.Delay(50);
                     NavHelper.GoBack();
                 };
+                acceptButton.Clicked += acceptHandler;
                 // Declared first so the handler can unsubscribe itself, which makes it run only on
                 // the first scroll to the bottom.
                 System.EventHandler<ScrolledEventArgs> scrollToBottomHandler = null;

@@ -10,14 +10,14 @@ namespace GalreBex
         private List<TableSection> Sections;
 
         /// <summary>
-        /// Static sections are built once and shared by every SettingsPage instance, so their cells
-        /// keep state between visits.
+        /// Sections are built with each SettingsPage, so their cells show the settings as they are
+        /// now, also after a reset.
         /// </summary>
-        private static NotificationSettings NotificationSection = new NotificationSettings();
-        private static DownloadSettings DownloadsSection = new DownloadSettings();
-        private static StorageSettings StorageSection = new StorageSettings();
-        private static PrivacySettings PrivacySection = new PrivacySettings();
-        private static OtherSettings OtherSection = new OtherSettings();
+        private NotificationSettings NotificationSection = new NotificationSettings();
+        private DownloadSettings DownloadsSection = new DownloadSettings();
+        private StorageSettings StorageSection = new StorageSettings();
+        private PrivacySettings PrivacySection = new PrivacySettings();
+        private OtherSettings OtherSection = new OtherSettings();
 
         public SettingsPage()
         {

@@ -94,6 +94,10 @@ namespace GalreBex
 
         private void StartUpdateTimers()
         {
+            // The last render's timers stop, so only this render's boundaries refresh the stage.
+            if (UpdateTimers != null)
+                foreach (var timer in UpdateTimers.Values)
+                    timer.Dispose();
             // Keyed by date string, so child tiles sharing a start or end time share one timer.
             UpdateTimers = new Dictionary<string, System.Threading.Timer>();
             foreach (var tile in stage.ChildTiles)
@@ -120,9 +124,8 @@ namespace GalreBex
                         // exception is caught and logged below.
                         UpdateTimers.Add(date, new System.Threading.Timer(o =>
                         {
-                            // Runs on a thread-pool thread, once per timer.
-                            Refresh(Model.tile);
-                            UpdateTimers.Remove(date);
+                            // Fires once, on a thread-pool thread; the stage renders on the UI thread.
+                            Device.BeginInvokeOnMainThread(() => Refresh(Model.tile));
                         }, null, waitTime, System.Threading.Timeout.Infinite));
                     }
                     catch (Exception e)

@@ -341,7 +341,8 @@ namespace GalreBex
 
         public void SetAccessedDate()
         {
-            if (ID > 0)
+            // With history off the cached tile keeps its time too, so Recent stops growing.
+            if (ID > 0 && UserSettings.AllowHistory)
             {
                 dateTimeAccessed = DateUtil.ToSqlDateString(DateUtil.ServerTimeNow);
                 App.model.Tiles.SetAccessed(tileID, dateTimeAccessed);

@@ -63,8 +63,14 @@ namespace GalreBex
             }
             else
             {
-                // The tile page's content is shown inside this page.
+                // The tile page's content is shown inside this page, from when the tile page
+                // sets it after loading.
                 Content = tilePage.Content;
+                ((BindableObject)tilePage).PropertyChanged += (sender, e) =>
+                {
+                    if (e.PropertyName == nameof(Content) && tilePage.Content != null)
+                        Content = tilePage.Content;
+                };
             }
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using Android.OS;
 using Xamarin.Forms;
@@ -63,20 +62,6 @@ namespace GalreBex.Tests
             Assert.Contains("Quick Guide", page);
             Assert.Contains("Premium Protocols", page);
             Assert.Equal(AppSettings.MimetraVersion, Parameters.GetParameter(Parameter.LastKnownVersion));
-        }
-
-        [Fact]
-        public void ResetRunsTheStartAgainOnAFreshDevice()
-        {
-            var home = StartApp();
-            App.model.Tiles.GetObjectByID(2L).ToggleFavourite();
-
-            App.Reset().Wait();
-            WaitFor(() => ShowsHome() && NavHelper.NavigationStack[0] != home, "the new home page");
-
-            Assert.Empty(Authentication.CurrentAccount.Favourites.GetAllObjects());
-            var resuming = (Delegate)typeof(App).GetField("Resuming", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            Assert.Single(resuming.GetInvocationList(), handler => handler.Method.DeclaringType == typeof(LaunchManager));
         }
 
         [Fact]

@@ -1,0 +1,169 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+using static GalreBex.Tests.StartTests;
+
+namespace GalreBex.Tests
+{
+    public class ScreenTests : IDisposable
+    {
+        public ScreenTests()
+        {
+            TestServer.ResetData();
+            TestDevice.NewDatabase();
+            StartApp();
+        }
+
+        public void Dispose()
+        {
+            AppSettings.NotesEnabled = false;
+            UserSettings.AllowHistory = true;
+            UserSettings.AllowTracking = true;
+        }
+
+        private static T Top<T>() where T : Page => Looper(() => NavHelper.NavigationStack.Last() as T);
+
+        private static T Open<T>(T page) where T : Page
+        {
+            NavHelper.NavTo(page);
+            WaitFor(() => Top<T>() == page, typeof(T).Name);
+            return page;
+        }
+
+        private static void OpenTile(long tileID)
+        {
+            NavHelper.NavTo(tileID);
+            WaitFor(() => Top<TilePage>()?.DisplayedTile.ID == tileID && !Top<TilePage>().IsLoading, "tile " + tileID);
+        }
+
+        private static AlertRequest Alert(string title)
+        {
+            WaitFor(() => HeadlessPlatform.PendingAlerts.Any(a => a.Title == title), "the alert " + title);
+            return HeadlessPlatform.PendingAlerts.First(a => a.Title == title);
+        }
+
+        private static Cell Row<T>(ListPage<T> page, int index)
+        {
+            var list = ((StackLayout)page.Content).Children.OfType<ResultListView<T>>().Single();
+            return Looper(() => ((ITemplatedItemsView<Cell>)list).TemplatedItems[index]);
+        }
+
+        private static void Tap(SettingsPage settings, string name)
+        {
+            var table = (TableView)settings.Content;
+            var cell = table.Root.SelectMany(section => section).Single(c => (c as SwitchCell)?.Text == name || (c as SettingCell)?.Name == name);
+            Looper(() =>
+            {
+                if (cell is SwitchCell toggle)
+                    toggle.On = !toggle.On;
+                else
+                    ((ITableViewController)table).Model.RowSelected(cell);
+                return true;
+            });
+        }
+
+        [Fact]
+        public void ListsFilterOnTheirSearchTextAndOpenTheTappedTile()
+        {
+            var newest = Open(new NewestListPage());
+            var searchBar = ((StackLayout)newest.Content).Children.OfType<SearchBar>().Single();
+            WaitFor(() => newest.ListCollection.Count > 3, "the newest tiles");
+
+            Looper(() => searchBar.Text = "  GUIDE ");
+            Assert.Equal(new[] { 2L }, newest.ListCollection.Select(t => t.ID));
+            Looper(() => { ((ListView)Row(newest, 0).Parent).NotifyRowTapped(0); return true; });
+            WaitFor(() => Top<TilePage>()?.DisplayedTile.ID == 2, "the tapped tile");
+
+            var search = Open(new SearchListPage());
+            WaitFor(() => !((ListView)((StackLayout)search.Content).Children[1]).IsRefreshing, "the search list");
+            Assert.Empty(search.ListCollection);
+        }
+
+        [Fact]
+        public void NotesOpenOnlyWhenEnabledAndASwipeDeletesTheNote()
+        {
+            NavHelper.NavTo(new NotesListPage());
+            Alert("Disabled").Respond("OK");
+            Assert.False(Top<Page>() is NotesListPage);
+
+            AppSettings.NotesEnabled = true;
+            Authentication.CurrentAccount.Annotations.SaveFromJS("{ \"a.1\": { \"annotationID\": 1, \"tileUUID\": \"tile-guide\", \"isDeleted\": false, \"text\": \"Check the dose\", \"quote\": \"Cool the burn\" } }");
+            var notes = Open(new NotesListPage());
+            WaitFor(() => notes.ListCollection.Count == 1, "the note");
+            var cell = (NoteViewCell)Row(notes, 0);
+            Assert.Equal(App.model.Tiles.GetObjectByID(2L).title, cell.nameLabel.Text);
+            Assert.Equal("Check the dose", cell.noteText.Text);
+
+            Looper(() => { ((IMenuItemController)cell.ContextActions.Single(a => a.Text == "Delete")).Activate(); return true; });
+
+            Assert.Empty(notes.ListCollection);
+            Assert.Empty(Authentication.CurrentAccount.Annotations.GetAllObjects());
+        }
+
+        [Fact]
+        public void PolicyAcceptsOnceAfterItsEndIsSeenAndThenShowsTheDate()
+        {
+            var newest = Open(new NewestListPage());
+            OpenTile(4);
+            var policy = (PolicyView)Top<TilePage>().WebView.Parent;
+            var accept = policy.Children.OfType<Button>().Single();
+            policy.Refresh(policy.DisplayedTile).Wait();
+            Assert.False(accept.IsEnabled);
+
+            WebViewRenderer.For(policy.WebView).ScrollToEnd();
+            WaitFor(() => accept.IsEnabled, "Accept enabled");
+            Looper(() => { ((IButtonController)accept).SendClicked(); return true; });
+
+            WaitFor(() => Top<Page>() == newest, "the page before the policy");
+            Assert.Single(Authentication.CurrentAccount.AcceptedPolicies.GetAllObjects());
+            OpenTile(4);
+            var label = ((PolicyView)Top<TilePage>().WebView.Parent).Children.OfType<Label>().Single();
+            Assert.StartsWith("The above policy was accepted on ", label.Text);
+        }
+
+        [Fact]
+        public void SettingsSwitchHistoryAndTrackingOffAndClearHistory()
+        {
+            OpenTile(2);
+            var settings = Open(new SettingsPage());
+
+            Tap(settings, "Keep history");
+            OpenTile(9);
+            Assert.Equal(new[] { 2L }, App.model.GetRecentTiles().Select(t => t.ID));
+            Tap(settings, "Clear history");
+            Assert.Empty(App.model.GetRecentTiles());
+
+            Tap(settings, "Allow tracking");
+            File.Delete(AppSettings.analyticsQueueFilePath);
+            AnalyticsService.TrackEvent(EventCategory.TileNavigation, App.model.Tiles.GetObjectByID(2L)).Wait();
+            Assert.False(File.Exists(AppSettings.analyticsQueueFilePath) && XElement.Load(AppSettings.analyticsQueueFilePath).HasElements);
+        }
+
+        [Fact]
+        public void ResetFromSettingsShowsTheSplashThenAFreshHome()
+        {
+            var home = NavHelper.NavigationStack[0];
+            App.model.Tiles.GetObjectByID(2L).ToggleFavourite();
+            bool splashShown = false;
+            HeadlessPlatform.App.ModalPushed += (sender, e) => splashShown |= e.Modal is SplashLoader;
+            var settings = Open(new SettingsPage());
+            Tap(settings, "Keep history");
+
+            Tap(settings, "Reset app");
+            Alert("Reset App").Respond("Reset");
+            WaitFor(() => ShowsHome() && NavHelper.NavigationStack[0] != home, "the new home page");
+
+            Assert.True(splashShown);
+            Assert.Empty(Authentication.CurrentAccount.Favourites.GetAllObjects());
+            var resuming = (Delegate)typeof(App).GetField("Resuming", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.Single(resuming.GetInvocationList(), handler => handler.Method.DeclaringType == typeof(LaunchManager));
+            var history = ((TableView)Open(new SettingsPage()).Content).Root.SelectMany(section => section).OfType<SwitchCell>().Single(c => c.Text == "Keep history");
+            Assert.True(history.On);
+        }
+    }
+}
