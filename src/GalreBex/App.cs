@@ -147,8 +147,9 @@ namespace GalreBex
             // The old root page goes with the old data and stops following sign-in changes.
             Authentication.AuthStateChanged -= RootPage.Refresh;
             model.Resources.CancelAllDownloads();
-            StorageService.CleanDirectory(AppSettings.AppDirectory);
+            // The sign-in is dropped while its database is still there to record it.
             await Authentication.Reset();
+            StorageService.CleanDirectory(AppSettings.AppDirectory);
             await AnalyticsService.TrackEvent(AnalyticsProvider.Mimetra, EventCategory.AppReset);
             RootPage = null;
             model = null;
