@@ -85,9 +85,8 @@ namespace GalreBex
                     NavHelper.NavTo(new AccountPage());
                     break;
                 case "SIGN_IN":
-                    var loginPage = await WebLoginPage.Create(Item);
-                    if (loginPage != null)
-                        NavHelper.NavToModal(loginPage);
+                    // An instruction tile gives no page, which NavToModal ignores.
+                    NavHelper.NavToModal(await WebLoginPage.Create(Item));
                     break;
                 case "SIGN_OUT":
                     await ApplicationAPI.Account.SignOut();

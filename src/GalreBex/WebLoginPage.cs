@@ -68,7 +68,7 @@ namespace GalreBex
                 Content = tilePage.Content;
                 ((BindableObject)tilePage).PropertyChanged += (sender, e) =>
                 {
-                    if (e.PropertyName == nameof(Content) && tilePage.Content != null)
+                    if (e.PropertyName == nameof(Content))
                         Content = tilePage.Content;
                 };
             }

@@ -16,9 +16,7 @@ namespace GalreBex.WebJSAPI
         /// </summary>
         public async Task NavToSignIn()
         {
-            var page = await WebLoginPage.Create();
-            if (page != null)
-                NavHelper.NavToModal(page);
+            NavHelper.NavToModal(await WebLoginPage.Create());
         }
 
         public async Task<JSResult> HandleRequest(Queue<string> invocationList, NameValueCollection args, MimetraAPI caller = null)
