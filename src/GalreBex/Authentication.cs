@@ -113,11 +113,22 @@ namespace GalreBex
         }
 
         /// <summary>
-        /// Renews the session's token with the sign-in service and stores it.
+        /// Renews the session's token with the sign-in service and stores it. When the service
+        /// refuses the renewal, the sign-in is dropped, so the owner can sign in again.
         /// </summary>
         public static async Task DoRenew()
         {
-            var renewed = await Authenticator.Renew(Subscriber);
+            Credentials renewed;
+            try
+            {
+                renewed = await Authenticator.Renew(Subscriber);
+            }
+            catch (CommunicationErrorException e)
+            {
+                Logger.Error(e, "Authentication.DoRenew(): the renewal was refused, so the user is signed out.");
+                await Reset();
+                return;
+            }
             Subscriber.AuthToken = renewed.AuthToken;
             Subscriber.ServiceAuthToken = renewed.ServiceAuthToken;
             Subscriber.Save();

@@ -134,16 +134,22 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>
-        /// Runs a script in the page and answers its value as JSON, as Android does.
+        /// Runs a script in the page, on the main thread as all of the page's scripts, and answers
+        /// its value as JSON, as Android does.
         /// </summary>
         public string Evaluate(string script)
         {
-            if (Document == null)
-                return null;
-            var engine = Context.GetService<JsScriptingService>().GetOrCreateJint(Document);
-            JsValue value = engine.Evaluate(script);
-            var json = new JsonSerializer(engine).Serialize(value, JsValue.Undefined, JsValue.Undefined);
-            return json.Type == Jint.Runtime.Types.Undefined ? "null" : json.ToString();
+            string result = null;
+            Looper.MainLooper.Run(() =>
+            {
+                if (Document == null)
+                    return;
+                var engine = Context.GetService<JsScriptingService>().GetOrCreateJint(Document);
+                JsValue value = engine.Evaluate(script);
+                var json = new JsonSerializer(engine).Serialize(value, JsValue.Undefined, JsValue.Undefined);
+                result = json.Type == Jint.Runtime.Types.Undefined ? "null" : json.ToString();
+            });
+            return result;
         }
 
         /// <summary>

@@ -1,3 +1,5 @@
+// Replacement for the app's entitlement services: account sync (favourites, notes, policy
+// acceptances and the entitlements the data folder grants) and the in-house analytics events.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,7 +11,8 @@ namespace ReplacementServer
     /// <summary>
     /// The entitlement services: each user's account (favourites, notes, policy acceptances) kept in
     /// state/accounts, the entitlements the data folder grants, and the analytics events the app
-    /// sends, appended to state/events.xml.
+    /// sends, appended to state/events.xml. Record IDs come from one counter per record type across
+    /// all users (state/ids.xml), so no ID is ever given twice.
     /// </summary>
     public class AccountService
     {
@@ -17,19 +20,24 @@ namespace ReplacementServer
 
         private readonly string AccountsFolder;
         private readonly string EventsFile;
+        private readonly string IdsFile;
+        private readonly Users Users;
         private readonly object Lock = new object();
 
-        public AccountService(string dataFolder)
+        public AccountService(string dataFolder, Users users)
         {
             AccountsFolder = Path.Combine(dataFolder, "state", "accounts");
             EventsFile = Path.Combine(dataFolder, "state", "events.xml");
+            IdsFile = Path.Combine(dataFolder, "state", "ids.xml");
+            Users = users;
             Directory.CreateDirectory(AccountsFolder);
         }
 
         /// <summary>
         /// Stores what the app sends and answers with the user's account. A record the app made
         /// gets an ID of the server's, and the app's temporary ID comes back for deletion; records
-        /// the app deleted are deleted here and confirmed.
+        /// the app deleted, and entitlements the data folder no longer grants, are kept as deleted
+        /// and listed in every answer, so each of the user's phones drops them.
         /// </summary>
         public string Sync(User user, string accountXml)
         {
@@ -49,30 +57,32 @@ namespace ReplacementServer
                     var replyList = new XElement(name + "List");
                     var sentList = sent.Element(name + "List");
                     foreach (var id in sentList?.Elements(name + "IDToDelete").Select(e => (long)e) ?? Enumerable.Empty<long>())
-                    {
-                        storedList.Elements(name).Where(e => (long)e.Element(name + "ID") == id).Remove();
-                        replyList.Add(new XElement(name + "IDToDelete", id));
-                    }
+                        Delete(storedList, name, id);
                     foreach (var item in sentList?.Elements(name) ?? Enumerable.Empty<XElement>())
                     {
                         long id = (long)item.Element(name + "ID");
                         if (id <= 0)
                         {
                             replyList.Add(new XElement(name + "IDToDelete", id));
-                            id = storedList.Elements(name).Select(e => (long)e.Element(name + "ID")).DefaultIfEmpty(0).Max() + 1;
+                            id = NewID(name);
                             item.SetElementValue(name + "ID", id);
                         }
                         storedList.Elements(name).Where(e => (long)e.Element(name + "ID") == id).Remove();
                         item.SetElementValue("username", user.Id);
                         if ((bool?)item.Element("deleted") != true)
                             storedList.Add(Ordered(item));
+                        else
+                            Delete(storedList, name, id);
                     }
                     stored.Element(name + "List")?.Remove();
                     stored.Add(storedList);
-                    replyList.AddFirst(storedList.Elements(name));
+                    replyList.AddFirst(storedList.Elements());
                     reply.Add(replyList);
                 }
-                reply.Add(Entitlements(user));
+                var entitlements = Entitlements(user, stored.Element("entitlementList"));
+                stored.Element("entitlementList")?.Remove();
+                stored.Add(entitlements);
+                reply.Add(new XElement(entitlements));
                 stored.Save(file);
                 return reply.ToString();
             }
@@ -110,16 +120,45 @@ namespace ReplacementServer
             return item;
         }
 
-        private static XElement Entitlements(User user)
+        private static void Delete(XElement storedList, string name, long id)
         {
-            return new XElement("entitlementList", user.Entitlements.Select((sku, i) => new XElement("entitlement",
-                new XElement("entitlementID", 1000 + i),
-                new XElement("sku", sku),
-                new XElement("source", "ServerGranted"),
-                new XElement("deleted", false),
-                new XElement("username", user.Id),
-                new XElement("dateTimeCreated", "2024-01-01 00:00:00"),
-                new XElement("dateTimeModified", "2024-01-01 00:00:00"))));
+            storedList.Elements(name).Where(e => (long)e.Element(name + "ID") == id).Remove();
+            if (!storedList.Elements(name + "IDToDelete").Any(e => (long)e == id))
+                storedList.Add(new XElement(name + "IDToDelete", id));
+        }
+
+        /// <summary>
+        /// The next ID of the record type; the caller holds the lock.
+        /// </summary>
+        private long NewID(string name)
+        {
+            var ids = File.Exists(IdsFile) ? XElement.Load(IdsFile) : new XElement("ids");
+            long id = ((long?)ids.Element(name) ?? 0) + 1;
+            ids.SetElementValue(name, id);
+            ids.Save(IdsFile);
+            return id;
+        }
+
+        /// <summary>
+        /// The entitlements sent to the user before, with one for each SKU newly granted, and those
+        /// no longer granted as deleted.
+        /// </summary>
+        private XElement Entitlements(User user, XElement sent)
+        {
+            var list = sent ?? new XElement("entitlementList");
+            var granted = Users.Entitlements(user);
+            foreach (var withdrawn in list.Elements("entitlement").Where(e => !granted.Contains((string)e.Element("sku"))).ToList())
+                Delete(list, "entitlement", (long)withdrawn.Element("entitlementID"));
+            foreach (var sku in granted.Where(sku => !list.Elements("entitlement").Any(e => (string)e.Element("sku") == sku)))
+                list.Add(new XElement("entitlement",
+                    new XElement("entitlementID", NewID("entitlement")),
+                    new XElement("sku", sku),
+                    new XElement("source", "ServerGranted"),
+                    new XElement("deleted", false),
+                    new XElement("username", user.Id),
+                    new XElement("dateTimeCreated", "2024-01-01 00:00:00"),
+                    new XElement("dateTimeModified", "2024-01-01 00:00:00")));
+            return list;
         }
     }
 }

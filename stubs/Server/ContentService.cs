@@ -1,3 +1,5 @@
+// Replacement for the app's content API: the sample apps' updates, their resources zipped, and the
+// pages of in-app browser tiles.
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -101,7 +103,7 @@ namespace ReplacementServer
         /// The access rules of the app's tiles: sign-in tiles need a user, entitlement tiles a user
         /// with one of the tile's SKUs. A resource no tile shows as content is open.
         /// </summary>
-        private static bool MayOpen(XElement model, string resourceID, User user)
+        private bool MayOpen(XElement model, string resourceID, User user)
         {
             var contentIDs = model.Element("contentList")?.Elements("content")
                 .Where(c => (string)c.Element("blobResourceID") == resourceID)
@@ -122,7 +124,7 @@ namespace ReplacementServer
                         var skus = model.Element("productTileList")?.Elements("productTile")
                             .Where(p => (string)p.Element("tileID") == (string)tile.Element("tileID"))
                             .Select(p => (string)p.Element("sku"));
-                        return user != null && skus != null && skus.Any(user.Entitlements.Contains);
+                        return user != null && skus != null && skus.Any(Users.Entitlements(user).Contains);
                     default:
                         return true;
                 }

@@ -9,6 +9,8 @@
 //   auth.example                                 the auth service
 // The sample apps and users are read from the data folder (--data, by default the copy beside the
 // program); what the server learns (users, tokens, accounts, events) is kept in its "state" folder.
+// Tokens expire after --token-minutes (10 by default); a request carrying an expired, ended or
+// unknown token is refused with 401.
 using System;
 using System.IO;
 using System.Text.Json;
@@ -32,14 +34,14 @@ namespace ReplacementServer
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
             var app = builder.Build();
             string data = Path.GetFullPath(builder.Configuration["data"] ?? Path.Combine(AppContext.BaseDirectory, "data"));
-            var users = new Users(data);
+            var users = new Users(data, TimeSpan.FromMinutes(double.Parse(builder.Configuration["token-minutes"] ?? "10", System.Globalization.CultureInfo.InvariantCulture)));
             var content = new ContentService(data, users);
-            var accounts = new AccountService(data);
+            var accounts = new AccountService(data, users);
 
             app.MapPost("/{host}/v2/app/request/getApplicationUpdates", (string host, HttpRequest request) =>
                 Run(content.AppFor(host), name => Task.FromResult(Results.Content(content.Updates(name, request.Query["since"]), "application/xml"))));
             app.MapPost("/{host}/v2/app/request/getResource/{uuid}", (string host, string uuid, HttpRequest request) =>
-                Run(content.AppFor(host), async name => content.Resource(name, uuid, users.FromRequest(request, await ReadBody(request)))));
+                Run(content.AppFor(host), async name => users.FromRequest(request, await ReadBody(request), out var user) ? content.Resource(name, uuid, user) : Results.Unauthorized()));
             app.MapGet("/{host}/pages/{file}", (string host, string file) =>
                 Run(content.AppFor(host), name => Task.FromResult(content.Page(name, file))));
 
@@ -47,8 +49,7 @@ namespace ReplacementServer
                 Run(EntitlementHost(host), async _ =>
                 {
                     string body = await ReadBody(request);
-                    var user = users.FromRequest(request, XmlCredentials(body));
-                    return user == null ? Results.Unauthorized() : Results.Content(accounts.Sync(user, body), "application/xml");
+                    return !users.FromRequest(request, XmlCredentials(body), out var user) || user == null ? Results.Unauthorized() : Results.Content(accounts.Sync(user, body), "application/xml");
                 }));
             app.MapPost("/{host}/ws/SaveAppEvents", (string host, HttpRequest request) =>
                 Run(EntitlementHost(host), async _ =>
@@ -63,7 +64,7 @@ namespace ReplacementServer
             {
                 var login = await Json(request);
                 string token = users.SignIn(Text(login, "userName"), Text(login, "password"), out var user);
-                return token == null ? Results.Unauthorized() : Answer(token, user);
+                return token == null ? Results.Unauthorized() : Answer(users, token, user);
             });
             app.MapPost(auth + "register", async (HttpRequest request) =>
             {
@@ -75,12 +76,12 @@ namespace ReplacementServer
                     FirstName = Text(details, "firstName"),
                     LastName = Text(details, "lastName")
                 }, out var user);
-                return token == null ? Results.Conflict() : Answer(token, user);
+                return token == null ? Results.Conflict() : Answer(users, token, user);
             });
             app.MapPost(auth + "refresh", async (HttpRequest request) =>
             {
                 string token = users.Refresh(Text(await Json(request), "token"), out var user);
-                return token == null ? Results.Unauthorized() : Answer(token, user);
+                return token == null ? Results.Unauthorized() : Answer(users, token, user);
             });
             app.MapGet(auth + "signout", (HttpRequest request) =>
             {
@@ -109,12 +110,12 @@ namespace ReplacementServer
             return credentials == null ? "" : credentials.ToString();
         }
 
-        private static IResult Answer(string token, User user)
+        private static IResult Answer(Users users, string token, User user)
         {
             return Results.Json(new
             {
                 token,
-                expiry = DateTime.UtcNow.AddHours(1),
+                expiry = users.ExpiryOf(token),
                 user = new { id = user.Id, userName = user.UserName, firstName = user.FirstName, email = user.UserName }
             });
         }

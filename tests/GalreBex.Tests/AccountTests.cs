@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
+using System.Threading;
 using System.Xml.Linq;
 using Xunit;
 
@@ -42,11 +44,15 @@ namespace GalreBex.Tests
                 Assert.Equal("alice@example.com", Authentication.Subscriber.Username);
                 Assert.Equal(1, changes);
 
-                // The server no longer knows this token; the next call renews it and is sent again.
-                Authentication.Subscriber.AuthToken = "expired";
+                // Once the token has expired, the server refuses the sync; the app renews the
+                // token and sends the sync again.
+                string token = Authentication.Subscriber.AuthToken;
+                string synced = Parameters.GetParameter(Parameter.DateTimeAccountSynced);
+                Thread.Sleep(2000);
                 Authentication.Sync().Wait();
-                Assert.NotEqual("expired", Authentication.Subscriber.AuthToken);
-                Assert.NotNull(Parameters.GetParameter(Parameter.DateTimeAccountSynced));
+                Assert.NotEqual(token, Authentication.Subscriber.AuthToken);
+                Assert.NotEqual(synced, Parameters.GetParameter(Parameter.DateTimeAccountSynced));
+                Assert.True(Authentication.Authenticated);
 
                 Authentication.SignOut().Wait();
                 Assert.False(Authentication.Authenticated);
@@ -57,6 +63,22 @@ namespace GalreBex.Tests
             {
                 Authentication.AuthStateChanged -= counter;
             }
+        }
+
+        [Fact]
+        public void RefusedRenewalSignsOut()
+        {
+            Authentication.SignIn("bob@example.com", "bob-pass").Wait();
+            // The token is ended on the server, as by a sign-out on another app of the user's.
+            using (var client = new HttpClient())
+            {
+                client.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", Authentication.Subscriber.AuthToken);
+                client.GetAsync(AppSettings.AUTH_BASE_URL + "signout").Result.EnsureSuccessStatusCode();
+            }
+
+            Authentication.Sync().Wait();
+            Assert.False(Authentication.Authenticated);
+            Assert.Equal("", LoadedUsername());
         }
 
         private static string LoadedUsername()
@@ -96,8 +118,35 @@ namespace GalreBex.Tests
         }
 
         [Fact]
+        public void RecordDeletedOnOnePhoneLeavesTheUsersOtherPhone()
+        {
+            Authentication.SignIn("alice@example.com", "alice-pass").Wait();
+            App.model.Tiles.GetObjectByID(2L).ToggleFavourite();
+            Authentication.Sync().Wait();
+            long deleted = Authentication.CurrentAccount.Favourites.GetAllObjects().Single().ID;
+
+            TestDevice.SwitchPhone("first", "second");
+            AppModel.UpdateModel().Wait();
+            Authentication.SignIn("alice@example.com", "alice-pass").Wait();
+            var guide = App.model.Tiles.GetObjectByID(2L);
+            Assert.True(guide.IsFavourite);
+            guide.ToggleFavourite();
+            Authentication.Sync().Wait();
+
+            // The first phone starts again and syncs: the favourite is gone, and its ID is not
+            // given again.
+            TestDevice.SwitchPhone("second", "first");
+            AppModel.UpdateModel().Wait();
+            Assert.Empty(Authentication.CurrentAccount.Favourites.GetAllObjects());
+            App.model.Tiles.GetObjectByID(3L).ToggleFavourite();
+            Authentication.Sync().Wait();
+            Assert.True(Authentication.CurrentAccount.Favourites.GetAllObjects().Single().ID > deleted);
+        }
+
+        [Fact]
         public void EntitledTileOpensOnlyForTheEntitledUser()
         {
+            TestServer.SetEntitlements("alice@example.com", "sample.premium");
             var premium = App.model.Tiles.GetObjectByID(5L);
             Assert.True(premium.IsEntitledForVisibility);
             Assert.False(premium.IsEntitledForAccess);
@@ -113,6 +162,19 @@ namespace GalreBex.Tests
             Assert.Equal(FileDownloadStatus.Completed, resource.FileDownloadStatus);
 
             Authentication.SignOut().Wait();
+            Assert.False(premium.IsEntitledForAccess);
+        }
+
+        [Fact]
+        public void WithdrawnEntitlementClosesTheTileAgain()
+        {
+            TestServer.SetEntitlements("alice@example.com", "sample.premium");
+            Authentication.SignIn("alice@example.com", "alice-pass").Wait();
+            var premium = App.model.Tiles.GetObjectByID(5L);
+            Assert.True(premium.IsEntitledForAccess);
+
+            TestServer.SetEntitlements("alice@example.com");
+            Authentication.Sync().Wait();
             Assert.False(premium.IsEntitledForAccess);
         }
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Android.App;
 using Android.Content;
+using Android.OS;
 using GalreBex.Utilities.Calendar;
 using Xunit;
 
@@ -80,9 +81,13 @@ namespace GalreBex.Tests
         public void BackgroundTasksRunInOrderAndOneFailureStopsNoOther()
         {
             var ran = new List<int>();
-            BackgroundTask.Run(() => ran.Add(1));
-            BackgroundTask.Run(() => throw new InvalidOperationException("fails"));
-            BackgroundTask.Run(() => ran.Add(3));
+            // The app hands work on from the main thread, as in OnSleep.
+            Looper.MainLooper.Run(() =>
+            {
+                BackgroundTask.Run(() => ran.Add(1));
+                BackgroundTask.Run(() => throw new InvalidOperationException("fails"));
+                BackgroundTask.Run(() => ran.Add(3));
+            });
 
             StartTests.WaitFor(() => ran.Count == 2, "the background tasks");
             Assert.Equal(new[] { 1, 3 }, ran);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Xunit;
 
@@ -40,7 +41,26 @@ namespace GalreBex.Tests
                 else
                     entry.Delete();
             }
-            Database.InitializeNewDatabase(Path.Combine(AppSettings.AppDirectory, Guid.NewGuid().ToString("N") + ".sqlite"));
+            Open(Path.Combine(AppSettings.AppDirectory, Guid.NewGuid().ToString("N") + ".sqlite"));
+        }
+
+        /// <summary>
+        /// Puts this phone's app directory aside under one name and starts the app on the phone
+        /// kept under the other, or on a new one: two phones of the same owner.
+        /// </summary>
+        public static void SwitchPhone(string putAside, string takeUp)
+        {
+            string documents = AppSettings.AppDirectory;
+            Directory.Move(documents, documents + "-" + putAside);
+            if (Directory.Exists(documents + "-" + takeUp))
+                Directory.Move(documents + "-" + takeUp, documents);
+            Directory.CreateDirectory(documents);
+            Open(Directory.GetFiles(documents, "*.sqlite").FirstOrDefault() ?? Path.Combine(documents, takeUp + ".sqlite"));
+        }
+
+        private static void Open(string path)
+        {
+            Database.InitializeNewDatabase(path);
             App.model = null;
             Authentication.Initialize().Wait();
         }

@@ -1,14 +1,16 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 
 namespace GalreBex.Tests
 {
     /// <summary>
     /// The replacement server, started in this process on a free loopback port over a copy of its
-    /// sample data, with the app's base URLs pointed at it.
+    /// sample data, with the app's base URLs pointed at it. Its tokens expire after 1.8 seconds.
     /// </summary>
     public static class TestServer
     {
@@ -26,7 +28,7 @@ namespace GalreBex.Tests
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             Url = $"http://127.0.0.1:{port}";
-            ReplacementServer.Program.Build(new[] { "--urls", Url, "--data", Data }).StartAsync().Wait();
+            ReplacementServer.Program.Build(new[] { "--urls", Url, "--data", Data, "--token-minutes", "0.03" }).StartAsync().Wait();
             AppSettings.CONTENT_API_BASE_URL = Url + "/content.example/";
             AppSettings.ENTITLEMENT_BASE_URL = Url + "/entitlements.example/";
             AppSettings.AUTH_BASE_URL = Url + "/auth.example/api/auth/Users/";
@@ -40,6 +42,17 @@ namespace GalreBex.Tests
         public static void ResetData()
         {
             CopyData();
+        }
+
+        /// <summary>
+        /// Sets the SKUs this copy of the server's data grants the user.
+        /// </summary>
+        public static void SetEntitlements(string userName, params string[] skus)
+        {
+            string file = Path.Combine(Data, "users.json");
+            var users = JsonNode.Parse(File.ReadAllText(file)).AsArray();
+            users.Single(u => (string)u["UserName"] == userName)["Entitlements"] = new JsonArray(skus.Select(sku => JsonValue.Create(sku)).ToArray());
+            File.WriteAllText(file, users.ToJsonString());
         }
 
         private static void CopyData()
