@@ -210,7 +210,8 @@ namespace GalreBex
                 backupModel = null;
                 backupRootPage = null;
 
-                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                // Awaited, so that what the caller shows next appears over the saved app.
+                await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() =>
                 {
                     Current.MainPage = RootPage;
                     // The loading page shown above is not needed for the saved app.

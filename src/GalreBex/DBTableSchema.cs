@@ -18,9 +18,10 @@ namespace GalreBex
         private static readonly Regex SafeName = new Regex("^[A-Za-z_][A-Za-z0-9_]*$");
 
         /// <summary>
-        /// False once any table's stored signature differed from its class at registration.
+        /// False once any table's stored signature differed from its class at registration, until
+        /// the data has been reset.
         /// </summary>
-        public static bool AllTablesUpToDate { get; private set; } = true;
+        public static bool AllTablesUpToDate { get; internal set; } = true;
 
         public string TableName { get; }
 
@@ -68,8 +69,6 @@ namespace GalreBex
             // The signatures' own table is bound first, while Database.VersionControl is not yet
             // the one of this database.
             bool versioned = type != typeof(DBVersionControl);
-            if (!versioned)
-                AllTablesUpToDate = true;
             string storedSignature = versioned ? Database.VersionControl.GetVersion(TableName) : null;
 
             Database.ExecuteNonQuery($"CREATE TABLE IF NOT EXISTS {TableName} ({signature})");

@@ -110,6 +110,7 @@ namespace GalreBex
               }
             }
             CommitTransaction();
+            DBTableSchema.AllTablesUpToDate = true;
           }
           catch (Exception e) 
           {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Threading.Tasks;
+using GalreBex.WebJSAPI;
 using Xamarin.Forms;
 
 namespace GalreBex
@@ -108,17 +109,27 @@ namespace GalreBex
         /// </summary>
         public async Task HandleRequest(string url)
         {
-            string callback = null;
+            string callback = null, method = null;
             try
             {
                 var args = ApplicationAPI.ParseUrlInstruction(url);
                 callback = args["callback"];
-                JSResult result = await ApplicationAPI.HandleRequest(new Queue<string>(args["method"].Split('.')), args, API);
+                method = args["method"];
+                JSResult result = await ApplicationAPI.HandleRequest(new Queue<string>(method.Split('.')), args, API);
                 await Complete(callback, result?.Json ?? "null", "null");
+            }
+            catch (JSDeprecatedException deprecated)
+            {
+                // The old call has done its work; the page learns what replaces it.
+                await Complete(callback, deprecated.Result?.Json ?? "null", new { code = (string)null, message = $"{method} is deprecated: use {deprecated.Suggestion} instead." }.ToJSResult().Json);
             }
             catch (Exception ex)
             {
-                Logger.Debug(ex, "HybridWebView: a page call failed.");
+                // A call that no page awaits would otherwise fail unseen.
+                if (string.IsNullOrEmpty(callback))
+                    Logger.Error(ex, $"HybridWebView: the page call {method ?? url} failed.");
+                else
+                    Logger.Debug(ex, "HybridWebView: a page call failed.");
                 var error = ex is JSException js
                     ? new { code = js.Code, message = js.Message }
                     : new { code = (string)null, message = ex.Message };

@@ -84,6 +84,9 @@ namespace GalreBex
                 case "ACCOUNT":
                     NavHelper.NavTo(new AccountPage());
                     break;
+                case "PURCHASES":
+                    NavHelper.NavTo(new PurchasesListPage(Item.displayText));
+                    break;
                 case "SIGN_IN":
                     // An instruction tile gives no page, which NavToModal ignores.
                     NavHelper.NavToModal(await WebLoginPage.Create(Item));
@@ -100,7 +103,19 @@ namespace GalreBex
                     {
                         string server = await Device.GetResultFromMainThread(() => NavHelper.CurrentDisplayedPage().DisplayPromptAsync("Preview App", "Enter the name of the app to preview."));
                         if (!string.IsNullOrWhiteSpace(server))
-                            await App.LoadNewApp(server.Trim());
+                        {
+                            try
+                            {
+                                await App.LoadNewApp(server.Trim());
+                            }
+                            catch
+                            {
+                                // The base app was put aside for the preview; it comes back
+                                // before the alert.
+                                await App.RestoreBaseApp();
+                                throw;
+                            }
+                        }
                     }
                     break;
                 default:

@@ -102,7 +102,8 @@ namespace GalreBex
             {
                 if (Application.Current == null)
                     return;
-                if (Application.Current.MainPage is SplashLoader)
+                // A loader already shown, as the main page or over it, is not shown again.
+                if (Application.Current.MainPage is SplashLoader || Application.Current.MainPage?.Navigation.ModalStack.LastOrDefault() is SplashLoader)
                     return;
                 // With no main page yet the loader becomes the main page itself; otherwise it is
                 // pushed modally without animation and without a wrapping navigation bar, at once,

@@ -199,7 +199,7 @@ namespace GalreBex
                         Task.Run(() =>
                         {
                             return ApplicationAPI.ExecuteAppInstruction(tile);
-                        });
+                        }).ContinueWith(t => Logger.Error(t.Exception, $"TilePage: the instruction of tile {tile.ID} ({tile.linkedUrl}) failed."), TaskContinuationOptions.OnlyOnFaulted);
                         break;
                     case "SYSTEMBROWSERLINK":
                         Device.OpenUri(new Uri(tile.linkedUrl));

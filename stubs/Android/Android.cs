@@ -894,7 +894,10 @@ namespace Android.Media
         public void SeekTo(int milliseconds)
         {
             Offset = milliseconds;
-            Clock.Reset();
+            if (IsPlaying)
+                Clock.Restart();
+            else
+                Clock.Reset();
         }
 
         public void SetVolume(float left, float right) => Volume = left;

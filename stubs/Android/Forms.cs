@@ -112,6 +112,13 @@ namespace Xamarin.Forms.Platform.Android
 
         public static void Load(Application application)
         {
+            if (App != null)
+            {
+                // Only the application on the screen shows alerts.
+                MessagingCenter.Unsubscribe<Page, AlertArguments>(App, "Xamarin.SendAlert");
+                MessagingCenter.Unsubscribe<Page, PromptArguments>(App, "Xamarin.SendPrompt");
+                MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(App, "Xamarin.ShowActionSheet");
+            }
             App = application;
             application.PropertyChanging += (sender, e) =>
             {

@@ -96,7 +96,12 @@ namespace Xamarin.Forms.Platform.Android
             var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, source, url);
             Element.SendNavigating(navigating);
             if (navigating.Cancel)
+            {
+                // The page's address stays as it was, as on Android, though its script set it.
+                if (Document is Document page && !string.IsNullOrEmpty(Url))
+                    page.DocumentUrl.Href = Url;
                 return;
+            }
             Task.Run(async () =>
             {
                 try

@@ -37,7 +37,7 @@ namespace GalreBex.Tests
             Assert.Equal(Xamarin.Forms.Color.FromHex("#97172F"), model.Colors.ActionBarBackground);
             Assert.Equal(new long[] { 2, 3, 4, 5, 9 }, model.Stages.GetObjectByID(1L).ChildTiles.Select(t => t.ID));
             Assert.Equal("Quick Guide", model.Tiles.GetObjectByID(2L).LinkedContent.title);
-            Assert.Equal(12, model.SideMenuItems.GetAllObjects().Count());
+            Assert.Equal(13, model.SideMenuItems.GetAllObjects().Count());
             Assert.Equal(new[] { "sample.premium" }, model.ProductTiles.GetSkusForTile(5));
             Assert.Single(model.SharedResources.GetChildResources(101));
             Assert.Equal("Sample Guidelines", model.GetHomeTile().title);

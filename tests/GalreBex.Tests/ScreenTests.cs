@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
+using Serilog.Sinks.Email;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -22,6 +23,10 @@ namespace GalreBex.Tests
         public void Dispose()
         {
             AppSettings.NotesEnabled = false;
+            AppSettings.PreFlightModeEnabled = false;
+            AppSettings.PurchaseEnabled = false;
+            if (Authentication.Authenticated)
+                Authentication.SignOut().Wait();
             UserSettings.AllowHistory = true;
             UserSettings.AllowTracking = true;
         }
@@ -65,6 +70,75 @@ namespace GalreBex.Tests
                     ((ITableViewController)table).Model.RowSelected(cell);
                 return true;
             });
+        }
+
+        /// <summary>
+        /// Taps the side menu's entry as the owner would, in a menu built with the current
+        /// switches.
+        /// </summary>
+        private static void TapMenu(string entry)
+        {
+            Looper(() =>
+            {
+                var table = (TableView)new MenuPage().Content;
+                var cell = table.Root.SelectMany(section => section).OfType<MenuCell>().Single(c => c.Item.enumText == entry);
+                ((ITableViewController)table).Model.RowSelected(cell);
+                return true;
+            });
+        }
+
+        [Fact]
+        public void PreviewLoadsAnotherAppAndAWrongNameReturnsToTheBaseApp()
+        {
+            AppSettings.PreFlightModeEnabled = true;
+            try
+            {
+                TapMenu("PREFLIGHT_LOGIN");
+                Alert("Preview App").Respond("preview");
+                WaitFor(() => App.InPreflight && ShowsHome(), "the preview's home");
+                Assert.Equal("preview-home", App.model.GetHomeTile().uuid);
+
+                TapMenu("PREFLIGHT_LOGIN");
+                WaitFor(() => !App.InPreflight && ShowsHome(), "the base app");
+                Assert.Equal("tile-home", App.model.GetHomeTile().uuid);
+
+                TapMenu("PREFLIGHT_LOGIN");
+                Alert("Preview App").Respond("nosuchapp");
+                Alert("Sorry").Respond("OK");
+                WaitFor(() => !App.InPreflight && ShowsHome(), "the base app again");
+                Assert.Equal("tile-home", App.model.GetHomeTile().uuid);
+            }
+            finally
+            {
+                TestServer.PointAppAtServer();
+            }
+        }
+
+        [Fact]
+        public void PurchasesEntryListsThePurchasedTilesAndOpensOne()
+        {
+            AppSettings.PurchaseEnabled = true;
+            Authentication.SignIn("bob@example.com", "bob-pass").Wait();
+            Authentication.CurrentAccount.Entitlements.GrantEntitlement("sample.premium", EntitlementSource.GoogleInAppPurchase, "order-1");
+
+            TapMenu("PURCHASES");
+            WaitFor(() => Top<PurchasesListPage>()?.ListCollection.Count == 1, "the purchased tile");
+            var purchases = Top<PurchasesListPage>();
+            Assert.Equal("Purchases", purchases.Title);
+            Assert.Equal(5, purchases.ListCollection.Single().ID);
+
+            Looper(() => { ((ListView)Row(purchases, 0).Parent).NotifyRowTapped(0); return true; });
+            WaitFor(() => Top<TilePage>()?.DisplayedTile.ID == 5, "the purchased tile's page");
+        }
+
+        [Fact]
+        public void FailingInstructionTileLeavesAnErrorReport()
+        {
+            App.model.Tiles.GetObjectByID(6L).linkedUrl = "mimetra-rch-cgp:nosuch.call";
+
+            NavHelper.NavTo(6L);
+
+            WaitFor(() => Directory.Exists(OutboxSink.OutboxPath) && Directory.GetFiles(OutboxSink.OutboxPath).Any(mail => File.ReadAllText(mail).Contains("nosuch.call")), "the error report", 40);
         }
 
         [Fact]

@@ -65,6 +65,21 @@ namespace GalreBex.Tests
         }
 
         [Fact]
+        public void ChangedTableLayoutResetsTheDataOnTheNextStart()
+        {
+            StartApp();
+            Database.VersionControl.SetVersion("content", "contentID INTEGER PRIMARY KEY");
+            Database.ExecuteNonQuery("INSERT INTO content (contentID) VALUES (999)");
+
+            // The next start opens the database twice, in MainActivity and in LaunchManager.
+            App.model = null;
+            StartApp();
+
+            Assert.Empty(Database.ExecuteQuery("SELECT contentID FROM content WHERE contentID = 999"));
+            Assert.True(DBTableSchema.AllTablesUpToDate);
+        }
+
+        [Fact]
         public void NavigationKeepsItsStackRules()
         {
             StartApp();

@@ -10,7 +10,8 @@ namespace GalreBex.Tests
 {
     /// <summary>
     /// The replacement server, started in this process on a free loopback port over a copy of its
-    /// sample data, with the app's base URLs pointed at it. Its tokens expire after 1.8 seconds.
+    /// sample data, with the app's base URLs pointed at it and the ".example" hosts routed to it
+    /// as the phone routes them. Its tokens expire after 1.8 seconds.
     /// </summary>
     public static class TestServer
     {
@@ -29,6 +30,16 @@ namespace GalreBex.Tests
             listener.Stop();
             Url = $"http://127.0.0.1:{port}";
             ReplacementServer.Program.Build(new[] { "--urls", Url, "--data", Data, "--token-minutes", "0.03" }).StartAsync().Wait();
+            Phone.Network.RouteTo(new Uri(Url));
+            PointAppAtServer();
+        }
+
+        /// <summary>
+        /// Points the app's base URLs at the server, as they were before a test let the app set
+        /// its own.
+        /// </summary>
+        public static void PointAppAtServer()
+        {
             AppSettings.CONTENT_API_BASE_URL = Url + "/content.example/";
             AppSettings.ENTITLEMENT_BASE_URL = Url + "/entitlements.example/";
             AppSettings.AUTH_BASE_URL = Url + "/auth.example/api/auth/Users/";
