@@ -1,7 +1,7 @@
 namespace GalreBex
 {
     /// <summary>
-    /// The app's version, resetting the app, and the system settings of the app.
+    /// The app's version and resetting the app.
     /// </summary>
     public class OtherSettings
     {
@@ -19,12 +19,7 @@ namespace GalreBex
                 Name = "Reset app",
                 Description = "Removes all content, settings and the sign-in from this device."
             };
-            var systemSettings = new ButtonCell(Device.OpenAppSettings)
-            {
-                Name = "System settings",
-                Description = "Opens the settings of this app on the device."
-            };
-            Section = new Xamarin.Forms.TableSection("Other") { version, reset, systemSettings };
+            Section = new Xamarin.Forms.TableSection("Other") { version, reset };
         }
 
         private static async void Reset()

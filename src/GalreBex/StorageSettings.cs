@@ -1,10 +1,9 @@
-using System.Linq;
 using Xamarin.Forms;
 
 namespace GalreBex
 {
     /// <summary>
-    /// The device's used and total space, and clearing the downloaded content.
+    /// The device's used and total space.
     /// </summary>
     public class StorageSettings
     {
@@ -21,21 +20,7 @@ namespace GalreBex
                 CurrentValueString = StorageService.ConvertBitesToHumanReadable(used) + " used",
                 MaxValueString = StorageService.ConvertBitesToHumanReadable(total)
             };
-            var clear = new ButtonCell(ClearDownloads)
-            {
-                Name = "Clear downloaded content",
-                Description = "Removes the downloaded files; they download again when needed."
-            };
-            Section = new TableSection("Storage") { space, clear };
-        }
-
-        private static async void ClearDownloads()
-        {
-            if (await NavHelper.DisplayBlockingAlert("Clear Downloads", "Remove all downloaded content?", "Remove", "Cancel"))
-            {
-                foreach (var resource in App.model.Resources.GetAllObjects().Where(r => !r.localResource))
-                    resource.DeleteResource();
-            }
+            Section = new TableSection("Storage") { space };
         }
 
         public static implicit operator TableSection(StorageSettings settings) => settings.Section;

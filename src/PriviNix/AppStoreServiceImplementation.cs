@@ -2,6 +2,7 @@ using System;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Plugin.InAppBilling;
+using static Plugin.InAppBilling.InAppBillingImplementation;
 using GalreBex;
 using GalreBex.Utilities;
 using PriviNix.Utilities;
@@ -59,12 +60,12 @@ namespace PriviNix
 
         bool ValidateReceipt(string receiptData, string signature)
         {
-            string key1 = InAppBillingImplementation.InAppBillingSecurity.TransformString("", 1);
-            string key2 = InAppBillingImplementation.InAppBillingSecurity.TransformString("", 2);
-            string key3 = InAppBillingImplementation.InAppBillingSecurity.TransformString("", 3);
+            string key1 = InAppBillingSecurity.TransformString("", 1);
+            string key2 = InAppBillingSecurity.TransformString("", 2);
+            string key3 = InAppBillingSecurity.TransformString("", 3);
             string base64key = key1 + key2 + key3;
 
-            var verified = InAppBillingImplementation.InAppBillingSecurity.VerifyPurchase(base64key, receiptData, signature);
+            var verified = InAppBillingSecurity.VerifyPurchase(base64key, receiptData, signature);
             return verified;
         }
 

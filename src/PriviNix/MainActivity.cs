@@ -45,7 +45,6 @@ namespace PriviNix
             DependencyService.Register<IAppStoreService, AppStoreServiceImplementation>();
             DependencyService.Register<IBackgroundTaskService, BackgroundTaskService>();
             DependencyService.Register<IFirebaseAnalyticsService, FirebaseServiceImplementation>();
-            DependencyService.Register<IAnalyticsEngine, FirebaseServiceImplementation>();
             DependencyService.Register<IRemoteNotificationService, RemoteNotificationServiceImplementation>();
             DependencyService.Register<ICalendarService, CalendarServiceImplementation>();
             DependencyService.RegisterSingleton<ILocalNotificationService>(LocalNotificationServiceImplementation.Instance ?? new LocalNotificationServiceImplementation());

@@ -23,9 +23,7 @@ namespace Android.App
         /// <summary>
         /// Ends the app; the phone sets what that means for it.
         /// </summary>
-        public static Action<int> QuitHandler { get; set; } = status => QuitRequested = true;
-
-        public static bool QuitRequested { get; private set; }
+        public static Action<int> QuitHandler { get; set; } = status => { };
 
         public static void Quit(int status) => QuitHandler(status);
     }
@@ -59,15 +57,11 @@ namespace Android.App
 
     public enum StartCommandResult
     {
-        NotSticky = 2,
         Sticky = 1
     }
 
-    [Flags]
     public enum StartCommandFlags
     {
-        Redelivery = 1,
-        Retry = 2
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -224,14 +218,10 @@ namespace Android.App
 
     public class NotificationChannel : Java.Lang.Object
     {
-        public string Id { get; }
-        public string Name { get; }
         public string Description { get; set; }
 
         public NotificationChannel(string id, Java.Lang.ICharSequence name, NotificationImportance importance)
         {
-            Id = id;
-            Name = name.ToString();
         }
     }
 
@@ -243,7 +233,6 @@ namespace Android.App
         public static event Action<int, Notification> Posted;
 
         public Dictionary<int, Notification> Shown { get; } = new Dictionary<int, Notification>();
-        public Dictionary<string, NotificationChannel> Channels { get; } = new Dictionary<string, NotificationChannel>();
 
         public void Notify(int id, Notification notification)
         {
@@ -252,7 +241,9 @@ namespace Android.App
             Posted?.Invoke(id, notification);
         }
 
-        public void CreateNotificationChannel(NotificationChannel channel) => Channels[channel.Id] = channel;
+        public void CreateNotificationChannel(NotificationChannel channel)
+        {
+        }
     }
 }
 
@@ -290,8 +281,6 @@ namespace Android.Content
 
         public ContentResolver ContentResolver { get; } = new ContentResolver();
 
-        public Android.Content.Res.AssetManager Assets { get; } = new Android.Content.Res.AssetManager();
-
         public Android.Content.Res.Resources Resources { get; } = new Android.Content.Res.Resources();
 
         public Java.Lang.Object GetSystemService(string name) => SystemServices.TryGetValue(name, out var service) ? service : null;
@@ -312,19 +301,17 @@ namespace Android.Content
         {
             var service = (Service)Activator.CreateInstance(intent.Component);
             Looper.MainLooper.Post(() => service.OnStartCommand(intent, 0, 1));
-            return new ComponentName(PackageName, intent.Component.FullName);
+            return new ComponentName(PackageName);
         }
     }
 
     public class ComponentName : Java.Lang.Object
     {
         public string PackageName { get; }
-        public string ClassName { get; }
 
-        public ComponentName(string packageName, string className)
+        public ComponentName(string packageName)
         {
             PackageName = packageName;
-            ClassName = className;
         }
     }
 
@@ -347,7 +334,6 @@ namespace Android.Content
         public Android.Net.Uri Data { get; private set; }
         public string Type { get; private set; }
         public ActivityFlags Flags { get; private set; }
-        public Intent Chooser { get; private set; }
 
         public Intent()
         {
@@ -363,7 +349,7 @@ namespace Android.Content
             Component = component;
         }
 
-        public static Intent CreateChooser(Intent target, string title) => new Intent("android.intent.action.CHOOSER") { Chooser = target };
+        public static Intent CreateChooser(Intent target, string title) => new Intent("android.intent.action.CHOOSER");
 
         public Intent SetAction(string action)
         {
@@ -477,10 +463,6 @@ namespace Android.Content.PM
 
 namespace Android.Content.Res
 {
-    public class AssetManager : Java.Lang.Object
-    {
-    }
-
     public class Resources : Java.Lang.Object
     {
     }
@@ -575,8 +557,6 @@ namespace Android.OS
     {
         private readonly Dictionary<string, object> Values = new Dictionary<string, object>();
 
-        public IEnumerable<string> KeySet() => Values.Keys;
-
         public bool ContainsKey(string key) => Values.ContainsKey(key);
 
         public object Get(string key) => Values.TryGetValue(key, out var value) ? value : null;
@@ -648,8 +628,6 @@ namespace Android.Net
         public string Path => new System.Uri(Value).AbsolutePath;
 
         public string LastPathSegment => Path.TrimEnd('/').Split('/').Last();
-
-        public string GetQueryParameter(string key) => System.Web.HttpUtility.ParseQueryString(new System.Uri(Value).Query)[key];
 
         public Builder BuildUpon() => new Builder(Value);
 
@@ -913,12 +891,5 @@ namespace Android.Runtime
         public static void UpdateIdValues()
         {
         }
-    }
-}
-
-namespace Android.Util
-{
-    public static class Log
-    {
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for Xamarin.Essentials on this phone: the current activity, permissions (the owner has
 // granted them), device information, and location, geocoding and maps. The phone has no position
-// fix and no geocoder, so those answer nothing; distances are computed for real. Maps opened are
-// kept as opened.
+// fix and no geocoder, so those answer nothing; distances are computed for real. A map opened is
+// opened by the system.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -91,9 +91,6 @@ namespace Xamarin.Essentials
     public class Placemark
     {
         public Location Location { get; set; }
-        public string CountryName { get; set; }
-        public string Locality { get; set; }
-        public string Thoroughfare { get; set; }
     }
 
     public static class Geolocation
@@ -113,7 +110,6 @@ namespace Xamarin.Essentials
     public enum NavigationMode
     {
         None,
-        Default,
         Driving
     }
 
@@ -124,11 +120,12 @@ namespace Xamarin.Essentials
 
     public static class Map
     {
-        public static List<(Location Location, NavigationMode Mode)> Opened { get; } = new List<(Location, NavigationMode)>();
-
+        /// <summary>
+        /// The system opens the map at the location.
+        /// </summary>
         public static Task OpenAsync(Location location, MapLaunchOptions options = null)
         {
-            Opened.Add((location, options?.NavigationMode ?? NavigationMode.None));
+            Xamarin.Forms.Platform.Android.HeadlessPlatform.OpenUri(new Uri(FormattableString.Invariant($"geo:{location.Latitude},{location.Longitude}")));
             return Task.CompletedTask;
         }
     }

@@ -58,9 +58,6 @@ namespace Xamarin.Forms.Platform.Android
         public string Cancel { get; }
         public bool IsPrompt { get; }
         public IReadOnlyList<string> Buttons { get; }
-        public Task Answered => AnsweredSource.Task;
-
-        private readonly TaskCompletionSource<bool> AnsweredSource = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
 
         internal AlertRequest(string title, string message, string accept, string cancel, bool isPrompt, IEnumerable<string> buttons, Action<string> answer)
         {
@@ -81,7 +78,6 @@ namespace Xamarin.Forms.Platform.Android
         {
             HeadlessPlatform.Remove(this);
             global::Android.OS.Looper.MainLooper.Post(() => Answer(answer));
-            AnsweredSource.TrySetResult(true);
         }
     }
 

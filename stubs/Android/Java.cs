@@ -27,10 +27,6 @@ namespace Java.Lang
         public override string ToString() => Value;
     }
 
-    public class IndexOutOfBoundsException : System.Exception
-    {
-    }
-
     public static class JavaSystem
     {
         public static void Exit(int status)
@@ -65,12 +61,5 @@ namespace Java.Util
         public static TimeZone Default => new TimeZone { ID = TimeZoneInfo.Local.Id };
 
         public string ID { get; private set; }
-    }
-}
-
-namespace Java.Util.Concurrent
-{
-    public class TimeUnit : Java.Lang.Object
-    {
     }
 }

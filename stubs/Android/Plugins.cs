@@ -1,7 +1,7 @@
-// Stand-ins for the phone's SDKs and plug-ins: Firebase analytics (keeps the events it logs),
+// Stand-ins for the phone's SDKs and plug-ins: Firebase analytics (the events go nowhere),
 // OneSignal push notifications (the phone can deliver an opened notification), in-app billing (the
 // store answers unpaid: it cannot connect and no purchase is ever verified), the store listing and
-// review page (kept as opened), the camera (this phone has none), pull-to-refresh and the progress
+// review page (the system opens them), the camera (this phone has none), pull-to-refresh and the progress
 // ring.
 using System;
 using System.Collections.Generic;
@@ -15,14 +15,10 @@ namespace Firebase.Analytics
 {
     public class FirebaseAnalytics : Java.Lang.Object
     {
-        public static List<(string Name, Android.OS.Bundle Parameters)> Logged { get; } = new List<(string, Android.OS.Bundle)>();
-
         public static FirebaseAnalytics GetInstance(Android.Content.Context context) => new FirebaseAnalytics();
 
         public void LogEvent(string name, Android.OS.Bundle parameters)
         {
-            lock (Logged)
-                Logged.Add((name, parameters));
         }
     }
 }
@@ -61,8 +57,6 @@ namespace OneSignalSDK.Xamarin
 
         public PushSubscriptionState PushSubscriptionState { get; } = new PushSubscriptionState();
 
-        public string AppId { get; private set; }
-
         public event NotificationOpenedDelegate NotificationOpened;
         public event NotificationWillShowDelegate NotificationWillShow;
 
@@ -71,7 +65,6 @@ namespace OneSignalSDK.Xamarin
         /// </summary>
         public void Initialize(string appId)
         {
-            AppId = appId;
             PushSubscriptionState.userId = Android.Provider.Settings.Secure.GetString(null, Android.Provider.Settings.Secure.AndroidId);
             PushSubscriptionState.pushToken = Guid.NewGuid().ToString("N");
         }
@@ -97,7 +90,6 @@ namespace Plugin.InAppBilling
 
     public class InAppBillingPurchase
     {
-        public string ProductId { get; set; }
     }
 
     public interface IInAppBillingVerifyPurchase
@@ -165,10 +157,6 @@ namespace Plugin.InAppBilling
     }
 }
 
-namespace Plugin.InAppBilling.Abstractions
-{
-}
-
 namespace Plugin.StoreReview.Abstractions
 {
     public interface IStoreReview
@@ -187,15 +175,13 @@ namespace Plugin.StoreReview
         public static IStoreReview Current { get; } = new StoreReview();
 
         /// <summary>
-        /// Keeps the store pages opened, as "listing:appId" or "review:appId".
+        /// The system opens the app's page in the store, or its review page.
         /// </summary>
         public class StoreReview : IStoreReview
         {
-            public static List<string> Opened { get; } = new List<string>();
+            public void OpenStoreListing(string appId) => Xamarin.Forms.Platform.Android.HeadlessPlatform.OpenUri(new Uri("market://details?id=" + appId));
 
-            public void OpenStoreListing(string appId) => Opened.Add("listing:" + appId);
-
-            public void OpenStoreReviewPage(string appId) => Opened.Add("review:" + appId);
+            public void OpenStoreReviewPage(string appId) => Xamarin.Forms.Platform.Android.HeadlessPlatform.OpenUri(new Uri("market://details?id=" + appId + "&showAllReviews=true"));
         }
     }
 }

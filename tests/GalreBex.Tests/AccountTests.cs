@@ -89,6 +89,20 @@ namespace GalreBex.Tests
         }
 
         [Fact]
+        public void RegisterSignsInANewUserAndRefusesATakenName()
+        {
+            string name = "carol-" + Guid.NewGuid().ToString("N") + "@example.com";
+            Authentication.Register(name, "carol-pass", "Carol", "Cook").Wait();
+            Assert.True(Authentication.Authenticated);
+            Assert.Equal(name, Authentication.Subscriber.Username);
+            Authentication.SignOut().Wait();
+
+            var taken = Inner(Record.Exception(() => Authentication.Register("alice@example.com", "other-pass", "Alice", "Again").Wait()));
+            Assert.Equal(HttpStatusCode.Conflict, ((CommunicationErrorException)taken).ErrorCode);
+            Assert.False(Authentication.Authenticated);
+        }
+
+        [Fact]
         public void SyncUploadsFavouritesAndDeletionsAndBringsThemBack()
         {
             Authentication.SignIn("bob@example.com", "bob-pass").Wait();

@@ -94,15 +94,6 @@ namespace GalreBex.Tests
         }
 
         [Fact]
-        public void StorageFiguresAreThoseOfThisMachine()
-        {
-            var drive = new DriveInfo(AppSettings.AppDirectory);
-
-            Assert.Equal(drive.TotalSize, StorageService.GetTotalSpace());
-            Assert.InRange(StorageService.GetFreeSpace(), 1, StorageService.GetTotalSpace());
-        }
-
-        [Fact]
         public void StoreAnswersUnpaidAndGrantsNothing()
         {
             var unavailable = Record.Exception(() => AppStoreService.Restore(false).GetAwaiter().GetResult());

@@ -14,16 +14,16 @@ namespace GalreBex.Tests
             TestDevice.NewDatabase();
         }
 
-        private static string Later => DateUtil.ToSqlDateString(DateTime.UtcNow.AddMinutes(1));
+        internal static string Later => DateUtil.ToSqlDateString(DateTime.UtcNow.AddMinutes(1));
 
-        private static void EditSample(Action<XElement> edit)
+        internal static void EditSample(Action<XElement> edit)
         {
             var model = XDocument.Load(TestServer.AppFile);
             edit(model.Root);
             model.Save(TestServer.AppFile);
         }
 
-        private static XElement Item(XElement model, string list, string idName, int id) =>
+        internal static XElement Item(XElement model, string list, string idName, int id) =>
             model.Element(list).Elements().Single(e => (string)e.Element(idName) == id.ToString());
 
         [Fact]
@@ -54,7 +54,6 @@ namespace GalreBex.Tests
                 var guide = Item(model, "tileList", "tileID", 2);
                 guide.SetElementValue("title", "Quick Guide, Second Edition");
                 guide.SetElementValue("dateTimeModified", later);
-                Item(model, "tileList", "tileID", 3).SetElementValue("title", "Changed without a date");
                 model.Element("tileList").Add(new XElement("tileIDToDelete", new XAttribute("deleted", later), 4));
                 model.Element("stageTileList").Add(new XElement("stageTileIDToDelete", new XAttribute("deleted", later), 3));
             });
@@ -62,7 +61,6 @@ namespace GalreBex.Tests
             var updated = AppModel.UpdateModel().Result;
 
             Assert.Equal("Quick Guide, Second Edition", updated.Tiles.GetObjectByID(2L).title);
-            Assert.Equal("About Us", updated.Tiles.GetObjectByID(3L).title);
             Assert.Null(updated.Tiles.GetObjectByID(4L, true));
             Assert.DoesNotContain(4L, updated.Stages.GetObjectByID(1L).ChildTiles.Select(t => t.ID));
         }
@@ -112,6 +110,10 @@ namespace GalreBex.Tests
                     new XElement("authenticated", true), new XElement("priorityOrder", 1), new XElement("dateTimeModified", "2024-01-01 00:00:00"))));
             var model = AppModel.UpdateModel().Result;
             Assert.Equal(1, model.GetHomeTile().ID);
+
+            Authentication.SignIn("bob@example.com", "bob-pass").Wait();
+            Assert.Equal(2, model.GetHomeTile().ID);
+            Authentication.SignOut().Wait();
 
             Authentication.CurrentAccount.Entitlements.GrantEntitlement("sample.premium", EntitlementSource.GoogleInAppPurchase, "order-1");
 

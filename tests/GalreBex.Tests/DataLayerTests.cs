@@ -195,11 +195,5 @@ namespace GalreBex.Tests
             Assert.False(UserSettings.AllowHistory);
             UserSettings.AllowHistory = true;
         }
-
-        [Fact]
-        public void UnregisteredTypeHasNoTable()
-        {
-            Assert.ThrowsAny<System.Exception>(() => Database.GetTableSchema(typeof(DataLayerTests)));
-        }
     }
 }

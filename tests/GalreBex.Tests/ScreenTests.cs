@@ -23,6 +23,7 @@ namespace GalreBex.Tests
         public void Dispose()
         {
             AppSettings.NotesEnabled = false;
+            AppSettings.DownloadsEnabled = false;
             AppSettings.PreFlightModeEnabled = false;
             AppSettings.PurchaseEnabled = false;
             if (Authentication.Authenticated)
@@ -58,9 +59,9 @@ namespace GalreBex.Tests
             return Looper(() => ((ITemplatedItemsView<Cell>)list).TemplatedItems[index]);
         }
 
-        private static void Tap(SettingsPage settings, string name)
+        private static void Tap(ContentPage page, string name)
         {
-            var table = (TableView)settings.Content;
+            var table = (TableView)page.Content;
             var cell = table.Root.SelectMany(section => section).Single(c => (c as SwitchCell)?.Text == name || (c as SettingCell)?.Name == name);
             Looper(() =>
             {
@@ -142,6 +143,61 @@ namespace GalreBex.Tests
         }
 
         [Fact]
+        public void OpenedPushNotificationSyncsAndRunsItsAction()
+        {
+            string later = ContentModelTests.Later;
+            ContentModelTests.EditSample(model =>
+            {
+                var guide = ContentModelTests.Item(model, "tileList", "tileID", 2);
+                guide.SetElementValue("title", "Quick Guide, Second Edition");
+                guide.SetElementValue("dateTimeModified", later);
+            });
+
+            OneSignalSDK.Xamarin.OneSignal.Default.DeliverOpened(new OneSignalSDK.Xamarin.Core.Notification
+            {
+                notificationId = "push-1",
+                body = "A new edition",
+                additionalData = new System.Collections.Generic.Dictionary<string, object> { ["action"] = "navigation.navTo?tileID=2", ["lastSyncDate"] = later }
+            });
+
+            WaitFor(() => Top<TilePage>()?.DisplayedTile.ID == 2, "the notification's tile");
+            Assert.Equal("Quick Guide, Second Edition", App.model.Tiles.GetObjectByID(2L).title);
+        }
+
+        [Fact]
+        public void DownloadsListEachContentsStatusAndATapDownloadsIt()
+        {
+            AppSettings.DownloadsEnabled = true;
+            var downloads = Open(new DownloadListPage());
+            var list = ((StackLayout)downloads.Content).Children.OfType<ListView>().Single();
+            var rows = Looper(() => ((ITemplatedItemsView<Cell>)list).TemplatedItems.Cast<DownloadCell>().ToList());
+
+            Assert.All(rows, row => Assert.Equal(row.tile.LinkedContent.BlobResource.FileDownloadStatus.ToString(), row.statusLabel.Text));
+            int index = rows.FindIndex(row => !row.tile.LinkedContent.BlobResource.IsDownloaded && row.tile.IsEntitledForAccess);
+            Looper(() => { list.NotifyRowTapped(index); return true; });
+            WaitFor(() => rows[index].statusLabel.Text == FileDownloadStatus.Completed.ToString(), "the tapped download");
+            Assert.True(rows[index].tile.LinkedContent.BlobResource.IsDownloaded);
+        }
+
+        [Fact]
+        public void AccountListsTheSignedInUsersEntitlementsAndFavourites()
+        {
+            TestServer.SetEntitlements("bob@example.com", "sample.premium");
+            Authentication.SignIn("bob@example.com", "bob-pass").Wait();
+            App.model.Tiles.GetObjectByID(2L).ToggleFavourite();
+            var account = Open(new AccountPage());
+            Assert.Equal("bob@example.com's Account", account.Title);
+
+            Tap(account, "Entitlements");
+            WaitFor(() => Top<GenericListPage<Entitlement>>() != null, "the entitlements");
+            Assert.Equal("sample.premium", Top<GenericListPage<Entitlement>>().DataSource.Single().sku);
+
+            Tap(account, "Favourites");
+            WaitFor(() => Top<GenericListPage<Favourite>>() != null, "the favourites");
+            Assert.Equal("tile-guide", Top<GenericListPage<Favourite>>().DataSource.Single().tileUUID);
+        }
+
+        [Fact]
         public void ListsFilterOnTheirSearchTextAndOpenTheTappedTile()
         {
             var newest = Open(new NewestListPage());
@@ -201,7 +257,7 @@ namespace GalreBex.Tests
         }
 
         [Fact]
-        public void SettingsSwitchHistoryAndTrackingOffAndClearHistory()
+        public void SettingsSwitchHistoryOffAndClearHistory()
         {
             OpenTile(2);
             var settings = Open(new SettingsPage());
@@ -211,11 +267,6 @@ namespace GalreBex.Tests
             Assert.Equal(new[] { 2L }, App.model.GetRecentTiles().Select(t => t.ID));
             Tap(settings, "Clear history");
             Assert.Empty(App.model.GetRecentTiles());
-
-            Tap(settings, "Allow tracking");
-            File.Delete(AppSettings.analyticsQueueFilePath);
-            AnalyticsService.TrackEvent(EventCategory.TileNavigation, App.model.Tiles.GetObjectByID(2L)).Wait();
-            Assert.False(File.Exists(AppSettings.analyticsQueueFilePath) && XElement.Load(AppSettings.analyticsQueueFilePath).HasElements);
         }
 
         [Fact]

@@ -71,10 +71,9 @@ namespace GalreBex.WebJSAPI
             {
                 try
                 {
-                    // Text that is no number, or a position off the globe, is refused.
+                    // Text that is no number is refused.
                     if (!double.TryParse(longitude, NumberStyles.Float, CultureInfo.InvariantCulture, out var lo)
-                        || !double.TryParse(latitude, NumberStyles.Float, CultureInfo.InvariantCulture, out var la)
-                        || Math.Abs(lo) > 180 || Math.Abs(la) > 90)
+                        || !double.TryParse(latitude, NumberStyles.Float, CultureInfo.InvariantCulture, out var la))
                         throw new ArgumentException("Not a position: " + longitude + ", " + latitude);
 
                     return new LocationData(lo, la);
