@@ -79,10 +79,10 @@ namespace ReplacementServer
                     replyList.AddFirst(storedList.Elements());
                     reply.Add(replyList);
                 }
-                var entitlements = Entitlements(user, stored.Element("entitlementList"));
-                stored.Element("entitlementList")?.Remove();
-                stored.Add(entitlements);
-                reply.Add(new XElement(entitlements));
+                if (stored.Element("entitlementList") == null)
+                    stored.Add(new XElement("entitlementList"));
+                UpdateEntitlements(user, stored.Element("entitlementList"));
+                reply.Add(new XElement(stored.Element("entitlementList")));
                 stored.Save(file);
                 return reply.ToString();
             }
@@ -140,12 +140,11 @@ namespace ReplacementServer
         }
 
         /// <summary>
-        /// The entitlements sent to the user before, with one for each SKU newly granted, and those
-        /// no longer granted as deleted.
+        /// Adds to the entitlements sent to the user before one for each SKU newly granted, and
+        /// marks those no longer granted as deleted.
         /// </summary>
-        private XElement Entitlements(User user, XElement sent)
+        private void UpdateEntitlements(User user, XElement list)
         {
-            var list = sent ?? new XElement("entitlementList");
             var granted = Users.Entitlements(user);
             foreach (var withdrawn in list.Elements("entitlement").Where(e => !granted.Contains((string)e.Element("sku"))).ToList())
                 Delete(list, "entitlement", (long)withdrawn.Element("entitlementID"));
@@ -158,7 +157,6 @@ namespace ReplacementServer
                     new XElement("username", user.Id),
                     new XElement("dateTimeCreated", "2024-01-01 00:00:00"),
                     new XElement("dateTimeModified", "2024-01-01 00:00:00")));
-            return list;
         }
     }
 }

@@ -112,6 +112,7 @@ namespace ReplacementServer
                 .Where(t => contentIDs.Contains((string)t.Element("linkedResponsiveContentID"))).ToList();
             if (tiles == null || tiles.Count == 0)
                 return true;
+            var granted = user == null ? null : Users.Entitlements(user);
             return tiles.Any(tile =>
             {
                 switch ((int)tile.Element("accessType"))
@@ -124,7 +125,7 @@ namespace ReplacementServer
                         var skus = model.Element("productTileList")?.Elements("productTile")
                             .Where(p => (string)p.Element("tileID") == (string)tile.Element("tileID"))
                             .Select(p => (string)p.Element("sku"));
-                        return user != null && skus != null && skus.Any(Users.Entitlements(user).Contains);
+                        return user != null && skus != null && skus.Any(granted.Contains);
                     default:
                         return true;
                 }
