@@ -119,6 +119,7 @@ namespace GalreBex.Tests
         public void PurchasesEntryListsThePurchasedTilesAndOpensOne()
         {
             AppSettings.PurchaseEnabled = true;
+            TestServer.SetEntitlements("bob@example.com", "sample.premium");
             Authentication.SignIn("bob@example.com", "bob-pass").Wait();
             Authentication.CurrentAccount.Entitlements.GrantEntitlement("sample.premium", EntitlementSource.GoogleInAppPurchase, "order-1");
 
@@ -129,7 +130,7 @@ namespace GalreBex.Tests
             Assert.Equal(5, purchases.ListCollection.Single().ID);
 
             Looper(() => { ((ListView)Row(purchases, 0).Parent).NotifyRowTapped(0); return true; });
-            WaitFor(() => Top<TilePage>()?.DisplayedTile.ID == 5, "the purchased tile's page");
+            WaitFor(() => Top<TilePage>() is TilePage page && page.DisplayedTile.ID == 5 && page.WebView is ContentView && !page.IsLoading, "the purchased tile's content");
         }
 
         [Fact]
