@@ -1,6 +1,6 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using Xunit;
 
@@ -15,6 +15,14 @@ namespace GalreBex.Tests
     public static class TestDevice
     {
         public static string Home { get; }
+
+        /// <summary>
+        /// The database of each phone put aside, so that taking it up opens that phone's own file
+        /// and not one its app's last writes left beside it.
+        /// </summary>
+        private static readonly Dictionary<string, string> PhoneDatabases = new Dictionary<string, string>();
+
+        private static string CurrentDatabase;
 
         static TestDevice()
         {
@@ -51,15 +59,17 @@ namespace GalreBex.Tests
         public static void SwitchPhone(string putAside, string takeUp)
         {
             string documents = AppSettings.AppDirectory;
+            PhoneDatabases[putAside] = CurrentDatabase;
             Directory.Move(documents, documents + "-" + putAside);
             if (Directory.Exists(documents + "-" + takeUp))
                 Directory.Move(documents + "-" + takeUp, documents);
             Directory.CreateDirectory(documents);
-            Open(Directory.GetFiles(documents, "*.sqlite").FirstOrDefault() ?? Path.Combine(documents, takeUp + ".sqlite"));
+            Open(PhoneDatabases.GetValueOrDefault(takeUp) ?? Path.Combine(documents, takeUp + ".sqlite"));
         }
 
         private static void Open(string path)
         {
+            CurrentDatabase = path;
             Database.InitializeNewDatabase(path);
             App.model = null;
             Authentication.Initialize().Wait();
