@@ -164,6 +164,9 @@ namespace GalreBex
         public static async Task LoadNewApp(string serverName)
         {
             NavHelper.DisplayLoadPage();
+            // The loader is put up through the main thread's queue; waiting there makes sure it is
+            // up before NavigateHome looks for it to close, even when no request below has to wait.
+            await Device.RunOnMainThread(() => { });
             // Only the previous AppID is saved; the two base URLs are set back to fixed values on
             // restore.
             backupAppID = AppSettings.AppID;
