@@ -40,9 +40,9 @@ namespace GalreBex
                 var watch = b.Item1;
 
                 watch.Stop();
-                // Adds the stopwatch's total elapsed time, which already includes earlier runs, so
-                // after pausing at 100 ms, resuming and pausing at 150 ms the stored total is 250.
-                activeBenchmarks[id] = new Tuple<Stopwatch, long>(watch, b.Item2 + watch.ElapsedMilliseconds);
+                // The stopwatch's elapsed time already includes earlier runs, so after pausing at
+                // 100 ms, resuming and pausing at 150 ms the stored total is 150.
+                activeBenchmarks[id] = new Tuple<Stopwatch, long>(watch, watch.ElapsedMilliseconds);
             }
         }
 

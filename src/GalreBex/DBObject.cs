@@ -35,7 +35,7 @@ namespace GalreBex
 			{
 				if (getRefTypes)
 					// return properties that are DBObjects
-					properties = ((IEnumerable<PropertyInfo>)t.GetProperties()).Where(x => x.PropertyType.IsSubclassOf(typeof(DBObject)) || x.PropertyType.IsSubclassOf(typeof(IEnumerable<DBObject>)));
+					properties = ((IEnumerable<PropertyInfo>)t.GetProperties()).Where(x => x.PropertyType.IsSubclassOf(typeof(DBObject)) || typeof(IEnumerable<DBObject>).IsAssignableFrom(x.PropertyType));
 				else
 					// return all other properties
 					properties = ((IEnumerable<PropertyInfo>)t.GetProperties()).Where(x => !x.PropertyType.IsSubclassOf(typeof(DBObject)));

@@ -261,7 +261,7 @@ namespace GalreBex
 
                             // The same reader object is yielded for every row, so a row's values
                             // must be read before the next iteration.
-                            SqliteDataReader reader = Command.ExecuteReader();
+                            using SqliteDataReader reader = Command.ExecuteReader();
 
                             while (reader.Read())
                             {

@@ -182,6 +182,9 @@ namespace GalreBex
                 progBar.Progress = perc;
                 percentLabel.Text = str;
 
+                // The binding may have subscribed already, so those handlers are taken off first.
+                tile.LinkedContent.BlobResource.ProgressChanged -= UpdateProgress;
+                tile.LinkedContent.BlobResource.StatusChanged -= UpdateStatus;
                 tile.LinkedContent.BlobResource.ProgressChanged += UpdateProgress;
                 tile.LinkedContent.BlobResource.StatusChanged += UpdateStatus;
             }

@@ -68,12 +68,14 @@ namespace GalreBex
                     next = FindNext(TimeSpan.FromDays(7));
                     break;
                 case AlarmInterval.Monthly:
-                    while (next < DateTime.UtcNow) // ignore DST adjustments as we want just the next occurrence in time
-                        next = next.AddMonths(1);
+                    // Counted from the first occurrence, so a day clamped in a short month (31st to
+                    // 28th) comes back in the longer months after it.
+                    for (int months = 1; next < DateTime.UtcNow; months++) // ignore DST adjustments as we want just the next occurrence in time
+                        next = FirstOccurrence.AddMonths(months);
                     break;
                 case AlarmInterval.Annually:
-                    while (next < DateTime.UtcNow) // ignore DST adjustments as we want just the next occurrence in time
-                        next = next.AddYears(1);
+                    for (int years = 1; next < DateTime.UtcNow; years++) // ignore DST adjustments as we want just the next occurrence in time
+                        next = FirstOccurrence.AddYears(years);
                     break;
             }
             return next;

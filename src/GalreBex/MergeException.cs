@@ -23,13 +23,13 @@ namespace GalreBex
         }
 
         public string CurrentXML {
-            // This throws if the value was never set, because _CurrentXML is null. The placeholder
-            // tokens are replaced so they read as plain words in the report.
-            get => "<---- CurrentXml ---->\n" + _CurrentXML.Replace("{P}", "PADDING").Replace("{backgroundImagePath}", "BACKGROUNDIMAGEPATH") + "\n\n";
+            // A value never set reads as empty. The placeholder tokens are replaced so they read as
+            // plain words in the report.
+            get => "<---- CurrentXml ---->\n" + _CurrentXML?.Replace("{P}", "PADDING").Replace("{backgroundImagePath}", "BACKGROUNDIMAGEPATH") + "\n\n";
             set => _CurrentXML = value;
         }
         public string NewXML {
-            get => "<---- NewXml ---->\n" + _NewXML.Replace("{P}", "PADDING").Replace("{backgroundImagePath}", "BACKGROUNDIMAGEPATH") + "\n\n";
+            get => "<---- NewXml ---->\n" + _NewXML?.Replace("{P}", "PADDING").Replace("{backgroundImagePath}", "BACKGROUNDIMAGEPATH") + "\n\n";
             set => _NewXML = value;
         }
 
@@ -60,7 +60,7 @@ namespace GalreBex
         }
         public override string ToString()
         {
-            // This reads CurrentXML and NewXML, so ToString throws unless both were set.
+            // CurrentXML and NewXML print empty when they were not set.
             return "<---- Merge Errors ---->\n" + ErrorList + "\n\n" + CurrentXML + "\n\n" + NewXML + "\n\n" + base.ToString();
         }
     }

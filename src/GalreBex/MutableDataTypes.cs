@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml.Serialization;
@@ -38,12 +39,13 @@ namespace GalreBex
                     // serialized even though XFColor keeps its previous value.
                     _hexValue = value;
                     XFColor = Color.FromHex(value);
+                    ParseFailed = false;
                 }
                 catch (Exception ex)
                 {
                     Logger.Error(ex, $"MimetraColor->SetHexValue(hexValue = {value}): Has failed during parse. Please check database entry for this color.");
-                    // ParseFailed is never reset when a later valid value is assigned, so GetColor
-                    // keeps using the default for this object.
+                    // Until a later valid value is assigned, GetColor uses the default for this
+                    // object.
                     ParseFailed = true;
                 }
             }
@@ -68,11 +70,13 @@ namespace GalreBex
             {
                 base.MergeUpdate(zColor);
                 this.colorID = zColor.colorID;
+                this.name = zColor.name;
                 this.hexValue = zColor.hexValue;
 
-                // This parses again outside the try block, so an invalid hex value that the setter
-                // tolerated will throw here.
-                this.XFColor = Color.FromHex(this.hexValue);
+                // An invalid hex value that the setter tolerated is not parsed again, so it cannot
+                // throw here.
+                if (!ParseFailed)
+                    this.XFColor = Color.FromHex(this.hexValue);
             }
         }
 
@@ -99,17 +103,17 @@ namespace GalreBex
         public Color ListPageBackground => GetColor(AppColor.ListPageBackground, DefaultBackground);
         public Color ListPageText => GetColor(AppColor.ListPageText, DefaultText);
         public Color RefreshSpinner => GetColor(AppColor.RefreshSpinner, DefaultText);
-        public Color TextHighlighter => GetColor(AppColor.TextHighlighter, Color.LightYellow);
-        public Color ButtonPositiveText => GetColor(AppColor.ButtonPositiveText, Color.White);
-        public Color ButtonPositive => GetColor(AppColor.ButtonPositive, Color.FromHex("#4BB543"));
+        public Color TextHighlighter => GetColor(AppColor.TextHighlighter, ForMode(Color.LightYellow));
+        public Color ButtonPositiveText => GetColor(AppColor.ButtonPositiveText, ForMode(Color.White));
+        public Color ButtonPositive => GetColor(AppColor.ButtonPositive, ForMode(Color.FromHex("#4BB543")));
         /// <summary>
         /// The shaded variants come from the already resolved (and possibly inverted) base colour,
         /// so they follow dark mode without rows of their own.
         /// </summary>
         public Color ButtonPositiveInactive => GetInactiveVariant(ButtonPositive);
         public Color ButtonPositivePressed => GetPressedVariant(ButtonPositive);
-        public Color ButtonNegativeText => GetColor(AppColor.ButtonNegativeText, Color.White);
-        public Color ButtonNegative => GetColor(AppColor.ButtonNegative, Color.FromHex("#D6492F"));
+        public Color ButtonNegativeText => GetColor(AppColor.ButtonNegativeText, ForMode(Color.White));
+        public Color ButtonNegative => GetColor(AppColor.ButtonNegative, ForMode(Color.FromHex("#D6492F")));
         public Color ButtonNegativeInactive => GetInactiveVariant(ButtonNegative);
         public Color ButtonNegativePressed => GetPressedVariant(ButtonNegative);
         public Color DefaultButtonText => GetColor(AppColor.DefaultButtonText, DefaultLight);
@@ -120,10 +124,10 @@ namespace GalreBex
         public Color DefaultBackground => GetColor(AppColor.DefaultBackground, DefaultLight);
         public Color DefaultBrand => GetColor(AppColor.DefaultBrand, DefaultDark);
         public Color DefaultLightBrand => GetColor(AppColor.DefaultLightBrand, DefaultLight);
-        public Color DefaultActive => GetColor(AppColor.DefaultActive, Color.FromHex("#0533FF"));
-        public Color DefaultInactive => GetColor(AppColor.DefaultInactive, Color.LightGray);
-        public Color DefaultLight => GetColor(AppColor.DefaultLight, Color.White);
-        public Color DefaultDark => GetColor(AppColor.DefaultDark, Color.Black);
+        public Color DefaultActive => GetColor(AppColor.DefaultActive, ForMode(Color.FromHex("#0533FF")));
+        public Color DefaultInactive => GetColor(AppColor.DefaultInactive, ForMode(Color.LightGray));
+        public Color DefaultLight => GetColor(AppColor.DefaultLight, ForMode(Color.White));
+        public Color DefaultDark => GetColor(AppColor.DefaultDark, ForMode(Color.Black));
 
         [XmlElement("color")]
         public override List<MimetraColor> ObjectsToLoad { get; set; }
@@ -153,7 +157,9 @@ namespace GalreBex
                 }
                 else
                 {
-                    returnColor = (Color)defaultColor;
+                    // A fallback is already in the current mode: chained ones such as DefaultText
+                    // resolved through GetColor, fixed ones through ForMode.
+                    return (Color)defaultColor;
                 }
             }
             else
@@ -161,9 +167,7 @@ namespace GalreBex
                 returnColor = mimetraColor.AsColor();
             }
 
-            // Dark mode inverts both stored colours and fallback colours. Because fallbacks such
-            // as DefaultText resolve through GetColor themselves, they are already inverted before
-            // this point.
+            // Dark mode inverts stored colours and the black of a missing colour.
             if (this.InDarkMode)
             {
                 returnColor = returnColor.InvertLuminosity();
@@ -171,6 +175,11 @@ namespace GalreBex
 
             return returnColor;
         }
+
+        /// <summary>
+        /// A fixed fallback colour, given for light mode, as the current mode shows it.
+        /// </summary>
+        private Color ForMode(Color lightModeColor) => InDarkMode ? lightModeColor.InvertLuminosity() : lightModeColor;
 
         public static Color GetInactiveVariant(Color originalColor)
         {
@@ -238,11 +247,12 @@ namespace GalreBex
             var hex = "#";
             double alpha = 1;
             var returnColor = DefaultBackground;
-            // A string starting with "#" is assigned to hex but never converted, so it also
-            // returns DefaultBackground. Any other prefix returns DefaultBackground too.
+            // A string starting with "#" is converted as it is. Any other prefix returns
+            // DefaultBackground.
             if (rgba.StartsWith("#"))
             {
                 hex = rgba;
+                returnColor = Color.FromHex(hex);
             }
             else if (rgba.StartsWith("rgba"))
             {
@@ -250,11 +260,11 @@ namespace GalreBex
                 // the method falls back to DefaultBackground.
                 var regex = @"rgba\((\d+),(\d+),(\d+),(\d\.?\d*)\).*";
                 var colorMatches = Regex.Matches(rgba, regex);
-                if (colorMatches.Count > 0 && colorMatches[0].Groups.Count == 5 && double.TryParse(colorMatches[0].Groups[4].Value, out alpha) && alpha >= 0 && alpha <= 1)
+                if (colorMatches.Count > 0 && colorMatches[0].Groups.Count == 5 && double.TryParse(colorMatches[0].Groups[4].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out alpha) && alpha >= 0 && alpha <= 1)
                 {
-                    // Each of the three channels is appended in order as two hex digits. The
-                    // colour is built only when the third channel parses, so if any channel is out
-                    // of 0..255 the result stays DefaultBackground.
+                    // Each of the three channels is appended in order as two hex digits. A channel
+                    // out of 0..255 ends the loop before the colour is built, so the result stays
+                    // DefaultBackground.
                     for (var i = 1; i < 4; i++)
                     {
                         if (int.TryParse(colorMatches[0].Groups[i].Value, out int val) && val >= 0 && val < 256)
@@ -269,6 +279,8 @@ namespace GalreBex
                                 returnColor = Color.FromHex(hex);
                             }
                         }
+                        else
+                            break;
                     }
                 }
             }
@@ -526,9 +538,10 @@ namespace GalreBex
 			}
             catch (Exception ex)
             {
-                // A parse failure partway through leaves the annotations handled before it saved,
-                // and the rest are skipped with only a debug log.
+                // A parse failure partway through leaves the annotations handled before it saved;
+                // the rest are skipped and the page is told.
                 Logger.Debug(ex, "DEBUG");
+                throw;
             }
         }
 

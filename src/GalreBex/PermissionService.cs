@@ -9,17 +9,17 @@ namespace GalreBex
         /// <summary>
         /// Prompts only when the permission is not already granted.
         /// </summary>
-        public static async Task Require<TPermission>() where TPermission : Permissions.BasePermission, new()
+        public static async Task Require<TPermission>() where TPermission : Xamarin.Essentials.Permissions.BasePermission, new()
         {
-            if (await Permissions.CheckStatusAsync<TPermission>() != PermissionStatus.Granted)
+            if (await Xamarin.Essentials.Permissions.CheckStatusAsync<TPermission>() != PermissionStatus.Granted)
                 await Request<TPermission>();
         }
 
-        public static async Task<bool> HasPermission<TPermission>() where TPermission : Permissions.BasePermission, new()
+        public static async Task<bool> HasPermission<TPermission>() where TPermission : Xamarin.Essentials.Permissions.BasePermission, new()
         {
-            return await Permissions.CheckStatusAsync<TPermission>() == PermissionStatus.Granted;
+            return await Xamarin.Essentials.Permissions.CheckStatusAsync<TPermission>() == PermissionStatus.Granted;
         }
-        private static async Task Request<TPermission>() where TPermission : Permissions.BasePermission, new()
+        private static async Task Request<TPermission>() where TPermission : Xamarin.Essentials.Permissions.BasePermission, new()
         {
             try
             {
@@ -29,7 +29,7 @@ namespace GalreBex
 
                 // The system prompt must be shown from the main thread.
                 var status = await Device.GetResultFromMainThread(async () =>
-                    await Permissions.RequestAsync<TPermission>());
+                    await Xamarin.Essentials.Permissions.RequestAsync<TPermission>());
 
 
                 switch (status)

@@ -38,8 +38,7 @@ namespace GalreBex
         {
             get
             {
-                // Loaded lazily and not cleared by MergeUpdate, so a changed tileID can leave an
-                // old tile cached.
+                // Loaded lazily; MergeUpdate clears it, so a changed tileID loads the new tile.
                 if (_LinkedTile == null)
                 {
                     _LinkedTile = App.model.Tiles.GetObjectByID(tileID);
@@ -66,6 +65,7 @@ namespace GalreBex
                 tileID = newProductTile.tileID;
                 isPurchasable = newProductTile.isPurchasable;
                 defaultProduct = newProductTile.defaultProduct;
+                _LinkedTile = null;
             }
         }
 

@@ -123,7 +123,7 @@ namespace GalreBex
         [XmlIgnore]
         public string FileExtension
         {
-            get { return Path.GetExtension(fileName).Remove(0, 1); }
+            get { return Path.GetExtension(fileName).TrimStart('.'); }
         }
 
         [XmlIgnore]
@@ -307,7 +307,7 @@ namespace GalreBex
                 {
                     File.AppendAllText(FilePath, contents);
                 }
-                dateTimeCreated = DateUtil.ServerNowString;
+                dateTimeModified = DateUtil.ServerNowString;
                 // bites follows the file's real length after each write.
                 bites = new FileInfo(FilePath).Length;
                 return;
@@ -494,12 +494,14 @@ namespace GalreBex
                 }
                 catch (Exception ex)
                 {
-                    // Cancelling makes UnzipResource mark the download Cancelled instead of
-                    // unzipping. A download that was already cancelled is neither recorded nor
+                    // Cancelling makes UnzipResource skip the unzip and keep the Failed or
+                    // Forbidden mark. A download that was already cancelled is neither recorded nor
                     // logged again, and an AggregateException's inner errors are already in
                     // Errors.
                     if (!canceller.IsCancellationRequested)
                     {
+                        if (FileDownloadStatus != FileDownloadStatus.Forbidden)
+                            SetDownloadStatus(FileDownloadStatus.Failed);
                         canceller.Cancel();
                         if (!(ex is AggregateException))
                         {
@@ -527,8 +529,9 @@ namespace GalreBex
                 {
                     if (canceller.IsCancellationRequested)
                     {
-                        // A download the server refused stays Forbidden rather than Cancelled.
-                        if (FileDownloadStatus != FileDownloadStatus.Forbidden)
+                        // A download that failed or that the server refused stays Failed or
+                        // Forbidden rather than Cancelled.
+                        if (FileDownloadStatus != FileDownloadStatus.Forbidden && FileDownloadStatus != FileDownloadStatus.Failed)
                             SetDownloadStatus(FileDownloadStatus.Cancelled);
                     }
                     else

@@ -80,18 +80,18 @@ namespace GalreBex
                 {
                     string destPath = resource.FilePath;
 
-                    // FileMode.Create truncates any existing file, so a failed overwrite leaves
-                    // the old copy empty or partly written.
+                    // DownloadData blocks and buffers the whole body in memory. It runs before
+                    // FileMode.Create truncates the file, so a failed overwrite keeps the old copy.
+                    byte[] body;
+                    using (WebClient wc = new WebClient())
+                    {
+                        body = wc.DownloadData(url);
+                    }
                     using (FileStream fileStream = new FileStream(destPath, FileMode.Create,
                     FileAccess.Write, FileShare.None,
                     bufferSize: 16384, useAsync: true))
                     {
-                        using (WebClient wc = new WebClient())
-                        {
-                            // DownloadData blocks and buffers the whole body in memory before the
-                            // async copy runs.
-                            await new MemoryStream(wc.DownloadData(url)).CopyToAsync(fileStream);
-                        }
+                        await new MemoryStream(body).CopyToAsync(fileStream);
                         // The size is read before the stream is disposed, while Length still
                         // reflects the written bytes.
                         resource.bites = fileStream.Length;

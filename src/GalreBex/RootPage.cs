@@ -22,7 +22,7 @@ namespace GalreBex
         /// </summary>
         private readonly SemaphoreSlim MenuLock;
 
-        public Color NavBarBackgroundColor => NavBarContainer.BackgroundColor;
+        public Color NavBarBackgroundColor => NavBarContainer.BarBackgroundColor;
         public Color NavBarTextColor => NavBarContainer.BarTextColor;
         public NavigationPage NavBarContainer => (NavigationPage)Detail;
 

@@ -45,7 +45,8 @@ namespace GalreBex
                 ServiceImplementation = DependencyService.Get<IScreenService>();
                 // Setting this pushes the stored orientation to the platform right away, so
                 // AppSettings must be readable at first use.
-                OrientationLock = AppSettings.OrientationLock;
+                if (ServiceImplementation != null)
+                    OrientationLock = AppSettings.OrientationLock;
             }
         }
 

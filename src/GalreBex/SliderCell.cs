@@ -9,17 +9,16 @@ namespace GalreBex
         {
             add
             {
-                // Each subscription wraps the handler in a new lambda that re-raises with this
-                // cell as sender, so the handler never sees the Slider itself.
-                Control.ValueChanged += (sender, e) => value(this, e);
+                // The slider's one handler re-raises with this cell as sender, so the handler
+                // never sees the Slider itself.
+                valueChanged += value;
             }
             remove
             {
-                // Removes the raw handler, which was never added, so a handler once added stays
-                // attached.
-                Control.ValueChanged -= value;
+                valueChanged -= value;
             }
         }
+        private EventHandler<ValueChangedEventArgs> valueChanged;
 
         protected Label CurrentLabel;
         protected StackLayout ValueTextLayout;
@@ -103,6 +102,7 @@ namespace GalreBex
         public SliderCell() : base()
         {
             Control = new Slider();
+            Control.ValueChanged += (sender, e) => valueChanged?.Invoke(this, e);
             Control.HorizontalOptions = LayoutOptions.FillAndExpand;
             Control.BackgroundColor = Color.Transparent;
             Control.MinimumTrackColor = Color.Accent;

@@ -195,10 +195,11 @@ namespace GalreBex
         /// <param name="continueAfter"></param>
         public void Pause(Task continueAfter = null)
         {
-            if (Running && JobQueue.Any())
+            if (Running)
             {
-                // Cancelling only stops the worker while it waits for a slot. Jobs already started
-                // keep running, and jobs still queued stay in JobQueue for the next start.
+                // Cancelling stops the worker when it next waits for a slot, also one idling with
+                // an empty queue. Jobs already started keep running, and jobs still queued stay in
+                // JobQueue for the next start.
                 WorkerCanceller.Cancel();
                 // Clearing these lets Running report false, so the next TryStart builds a new
                 // worker with a new token.
@@ -240,6 +241,10 @@ namespace GalreBex
             if (!Paused && !Running)
             {
                 QueueWorker = CreateQueueWorker();
+                // A job enqueued while the worker was ending found it still running, so it is
+                // started once the worker has ended, unless a pause stopped that worker.
+                var canceller = WorkerCanceller;
+                QueueWorker.ContinueWith(t => { if (!canceller.IsCancellationRequested && JobQueue.Any()) TryStart(); });
                 return true;
             }
             return false;

@@ -387,7 +387,8 @@ namespace GalreBex
             }
             finally
             {
-                if (this.InternalContent.LoadTask != null)
+                // No view is attached when the page went back before building one.
+                if (this.InternalContent?.LoadTask != null)
                     await this.InternalContent.LoadTask;
                 IsLoading = false;
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.Xml.Serialization;
 
@@ -176,7 +177,7 @@ namespace GalreBex
             StringBuilder outputString = new StringBuilder(cssBlock, 10000);
             string bgImagePath = "";
 
-            outputString.Replace("${P}", intendedPadding.ToString());
+            outputString.Replace("${P}", intendedPadding.ToString(CultureInfo.InvariantCulture));
             if (this.backgroundImageID != 0)
             {
                 bgImagePath = $"'{BackgroundImage.FilePath}?{DateTime.UtcNow.Ticks}'";

@@ -69,9 +69,9 @@ namespace GalreBex
 
         public override TileStyle GetObjectByID(object objectID, bool ignoreMissingObject = false)
         {
-            // A missing style falls back to the style named in Defaults; that second lookup can
-            // throw.
-            return base.GetObjectByID(objectID, ignoreMissingObject) ?? base.GetObjectByID(App.model.Defaults.defaultTileStyleID);
+            // A missing style falls back to the style named in Defaults, and when that is missing
+            // too, to the built-in default style 0.
+            return base.GetObjectByID(objectID, ignoreMissingObject) ?? base.GetObjectByID(App.model.Defaults.defaultTileStyleID) ?? base.GetObjectByID(0L);
         }
     }
 }

@@ -44,13 +44,14 @@ namespace GalreBex
 
         private Func<T, long> GetIntegralAccessor(PropertyInfo pInfo)
         {
-            // Delegate.CreateDelegate needs the getter's return type to match exactly, so an int,
-            // short or byte property fails here rather than widening to long.
-            return (Func<T, long>)Delegate.CreateDelegate(typeof(Func<T, long>), pInfo.GetMethod);
+            // Read through the property and widened, so an int, short or byte property works as well
+            // as a long one.
+            return t => Convert.ToInt64(pInfo.GetValue(t));
         }
         private Func<T, object> GetObjectAccessor(PropertyInfo pInfo)
         {
-            return (Func<T, object>)Delegate.CreateDelegate(typeof(Func<T, object>), pInfo.GetMethod);
+            // Read through the property, so value types such as dates or enums come boxed.
+            return t => pInfo.GetValue(t);
         }
 
         /// <summary>
@@ -255,7 +256,8 @@ namespace GalreBex
 
         public void ClearFilteredCache(string propertyName, object propertValue)
         {
-            var filtered = GetFilteredCache(propertyName, propertValue);
+            // An integral group is looked up with the long overload.
+            var filtered = GroupedIntegralCaches.ContainsKey(propertyName) ? GetFilteredCache(propertyName, Convert.ToInt64(propertValue)) : GetFilteredCache(propertyName, propertValue);
 
             // Walks backwards because each removal shrinks the same set being indexed.
             for (var i = filtered.Count() - 1; i >= 0; i--)

@@ -88,8 +88,7 @@ namespace PriviNix
                     break;
                 case EventCategory.Favourited:
                 case EventCategory.Unfavourited:
-                    // Favourited and Unfavourited compute a name, but the Tile overload always
-                    // logs "select_content", so the two cannot be told apart.
+                    // Favourited and Unfavourited are logged under the name each computes.
                     TrackEvent(GetEventName(type), obj as Tile);
                     break;
                 case EventCategory.Opened:
@@ -130,7 +129,7 @@ namespace PriviNix
             Bundle parameters = new Bundle();
             parameters.PutString("content", tile.title);
 
-            TrackEvent("select_content", parameters);
+            TrackEvent(eventType, parameters);
         }
 
         private void TrackSearchTerm(string term)
@@ -141,7 +140,7 @@ namespace PriviNix
             Bundle parameters = new Bundle();
             parameters.PutString("search_term", term);
 
-            TrackEvent("select_content", parameters);
+            TrackEvent("search", parameters);
         }
 
         private void TrackNavTo(Xamarin.Forms.Page page)

@@ -30,7 +30,7 @@ namespace PriviNix
                 // goes through this configuration. Only Error and Fatal events reach the email
                 // sink. They are batched at most 5 per email and sent every Logger.Period.
                 Log.Logger = new LoggerConfiguration()
-                .WriteTo.Email(emailSettings," <-------------------- {Level} - {Timestamp:yyyy-MM-dd HH:mm:ss} -------------------->\n\n{Message}\n\n<-------------------- End Error Report -------------------->\n\n\n",
+                .WriteTo.Email(emailSettings," <-------------------- {Level} - {Timestamp:yyyy-MM-dd HH:mm:ss} -------------------->\n\n{Message}\n{Exception}\n\n<-------------------- End Error Report -------------------->\n\n\n",
                LogEventLevel.Error, 5, Logger.Period, null, "Log Email")
                 .CreateLogger();
             }

@@ -165,9 +165,9 @@ namespace PriviNix
                 {
                     try
                     {
-                        // The index advances only on a match, so items must appear in the menu in
-                        // the same order as the titles.
-                        for (int i = 0; itemsToFind.Any();)
+                        // Every menu item is looked at in turn, so other items and any order are
+                        // passed over; past the last one the scan starts again.
+                        for (int i = 0; itemsToFind.Any(); i++)
                         {
                             var item = ActionBar.Menu.GetItem(i);
                             if (itemsToFind.Remove(item.TitleFormatted.ToString()))
@@ -177,7 +177,6 @@ namespace PriviNix
                                 GalreBex.Device.BeginInvokeOnMainThread(() =>
                                     item?.Icon?.SetColorFilter(Element.BarTextColor.ToAndroid(), PorterDuff.Mode.SrcAtop)
                                 );
-                                i++;
                             }
                             else
                                 await Task.Delay(10);
@@ -195,7 +194,7 @@ namespace PriviNix
 
         void UpdateToolbarBackgroundColor()
         {           
-            ActionBar.SetBackgroundColor(Element.BarBackgroundColor.ToAndroid());
+            ActionBar?.SetBackgroundColor(Element.BarBackgroundColor.ToAndroid());
         }
 
         void UpdateBarTextColor()
@@ -249,8 +248,8 @@ namespace PriviNix
         {
             base.OnLayout(changed, l, t, r, b);
 
-            // Repeats until a layout reports a change, so the handler may be attached more than
-            // once for the same page.
+            // Repeats until a layout reports a change; the handler is moved to the current page
+            // each time, so it stays attached once.
             if (Element != null && NavigationPage.GetHasNavigationBar(Element.CurrentPage) && !LayoutComplete)
             {
                 if (changed)
@@ -260,6 +259,8 @@ namespace PriviNix
 
                 if (Element.CurrentPage is GalreBex.TilePage tilePage)
                 {
+                    if (LastBoundTilePage != null)
+                        LastBoundTilePage.PropertyChanged -= OnCurrentPagePropertyChanged;
                     LastBoundTilePage = tilePage;
                     LastBoundTilePage.PropertyChanged += OnCurrentPagePropertyChanged;
                 }

@@ -40,7 +40,9 @@ namespace PriviNix
         {
             //we can't re-subscribe from the device since the device for some reason had previously unsubscribed somewhere else.
             //present the system settings dialog
-            task = new TaskCompletionSource<bool>();
+            // A second call before the app resumes shares the pending task and its one handler.
+            task = task?.Task.IsCompleted == false ? task : new TaskCompletionSource<bool>();
+            Resuming -= ReturnTaskFromIntent;
             Resuming += ReturnTaskFromIntent;
             var intent = new Intent();
             intent.SetAction(Android.Provider.Settings.ActionAppNotificationSettings);

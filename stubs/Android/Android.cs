@@ -597,16 +597,27 @@ namespace Android.OS
     /// </summary>
     public class StatFs : Java.Lang.Object
     {
-        private readonly DriveInfo Drive;
+        private long Available;
+        private long Total;
 
         public StatFs(string path)
         {
-            Drive = new DriveInfo(path);
+            Restat(path);
         }
 
-        public long AvailableBytes => Drive.AvailableFreeSpace;
+        /// <summary>
+        /// As on Android, the figures are a snapshot, taken here and again at each Restat.
+        /// </summary>
+        public void Restat(string path)
+        {
+            var drive = new DriveInfo(path);
+            Available = drive.AvailableFreeSpace;
+            Total = drive.TotalSize;
+        }
 
-        public long TotalBytes => Drive.TotalSize;
+        public long AvailableBytes => Available;
+
+        public long TotalBytes => Total;
     }
 }
 

@@ -221,7 +221,7 @@ namespace Plugin.Media.Abstractions
         public int CustomPhotoSize { get; set; }
     }
 
-    public class MediaFile
+    public class MediaFile : IDisposable
     {
         public string Path { get; }
 
@@ -233,6 +233,10 @@ namespace Plugin.Media.Abstractions
         public Stream GetStream() => File.OpenRead(Path);
 
         public Stream GetStreamWithImageRotatedForExternalStorage() => GetStream();
+
+        public void Dispose()
+        {
+        }
     }
 }
 

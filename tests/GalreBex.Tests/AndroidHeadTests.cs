@@ -59,6 +59,15 @@ namespace GalreBex.Tests
             Assert.Empty(Authentication.CurrentAccount.Alarms.GetAllObjects());
             var noZone = Record.Exception(() => Authentication.CurrentAccount.Alarms.ScheduleOneTimeAlarm("x", "y", new DateTime(2030, 1, 1)));
             Assert.Equal(ErrorType.InvalidTimeZone, Assert.IsType<JSException>(noZone).Error);
+
+            // A monthly alarm from the 31st is back on the 31st in the months that have one.
+            var monthly = new AlarmNotification { Interval = AlarmInterval.Monthly, FirstOccurrence = new DateTimeOffset(DateTime.UtcNow.Year - 1, 1, 31, 12, 0, 0, TimeSpan.Zero) };
+            var due = monthly.NextOccurrence;
+            Assert.Equal(Math.Min(31, DateTime.DaysInMonth(due.Year, due.Month)), due.Day);
+
+            // Another instance of the service shows notifications too.
+            new PriviNix.ServiceImplementations.Notifications.Local.LocalNotificationServiceImplementation().Show(98, "Second", "Shown");
+            Assert.Equal("Second", Notifications.Shown[98].Title);
         }
 
         [Fact]

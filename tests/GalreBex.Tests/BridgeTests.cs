@@ -68,6 +68,16 @@ namespace GalreBex.Tests
         }
 
         [Fact]
+        public void StoredFileStaysWholeWhenItsOverwriteFails()
+        {
+            Call("storage.saveFile", ("fileName", "note.txt"), ("contents", "kept"), ("overwrite", "false"));
+
+            Assert.ThrowsAny<Exception>(() => Call("storage.downloadFile", ("fileName", "note.txt"), ("url", TestServer.Url + "/content.example/no/such/file"), ("overwrite", "true")));
+
+            Assert.Equal("\"kept\"", Call("storage.readFile", ("fileName", "note.txt")).Json);
+        }
+
+        [Fact]
         public void UnknownMembersAndMalformedRequestsAreRefused()
         {
             Assert.Throws<MissingMemberException>(() => Call("navigation.flyTo"));

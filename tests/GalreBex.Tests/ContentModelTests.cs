@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using Xunit;
 
@@ -98,6 +100,48 @@ namespace GalreBex.Tests
             Assert.Single(premium.Errors.Distinct());
             Assert.False(File.Exists(premium.FilePath));
             Assert.ThrowsAny<Exception>(() => premium.AsString().Result);
+        }
+
+        [Fact]
+        public void PausedQueueStartsNothingUntilThePauseEndsAlsoWhileItsWorkerIdles()
+        {
+            var queue = new TaskQueue(1, "Test");
+            var first = new Task(() => { });
+            queue.Enqueue(first);
+            Assert.True(first.Wait(TimeSpan.FromSeconds(10)));
+
+            var pause = new TaskCompletionSource<bool>();
+            queue.Pause(pause.Task);
+            var second = new Task(() => { });
+            queue.Enqueue(second);
+
+            Assert.False(second.Wait(300));
+            pause.SetResult(true);
+            Assert.True(second.Wait(TimeSpan.FromSeconds(10)));
+        }
+
+        [Fact]
+        public void StageRendersATileWithAMissingStyleAndFractionalSpacingInAnyCulture()
+        {
+            EditSample(model =>
+            {
+                Item(model, "tileList", "tileID", 2).SetElementValue("tileStyleID", 999);
+                model.Element("AppDefaults").SetElementValue("defaultTileStyleID", 998);
+                model.Element("stageStyleList").Element("stageStyle").SetElementValue("tileSpacing", "0.5");
+            });
+            var home = AppModel.UpdateModel().Result.GetHomeTile();
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                string html = new GalreBex.ViewModels.CSHTML.StageView { Model = new RazorModel(home) }.GenerateString();
+                Assert.Contains("margin: 0.5vw", html);
+                Assert.Contains("defaultTileStyle", html);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -77,6 +77,23 @@ namespace GalreBex.Tests
             Assert.Contains("shade", Columns("tile"));
             var colour = Database.ExecuteQuery("SELECT colour FROM tile WHERE tileID = 2").Select(r => r.GetString(0)).Single();
             Assert.Equal("red", colour);
+
+            // A failed merge reports itself, also with no XML attached to its error.
+            var clash = XMLUtil.DeserializeObject<TileManager>(@"<tileList><tile><tileID>9</tileID><uuid>one</uuid><tileAction>NOTHING</tileAction><accessType>1</accessType>
+    <dateTimeCreated>2024-01-01 00:00:00</dateTimeCreated><dateTimeModified>2024-01-01 00:00:00</dateTimeModified></tile></tileList>");
+            Assert.Contains("Merge Errors", Record.Exception(() => stored.MergeUpdate(clash)).ToString());
+        }
+
+        [Fact]
+        public void ColourUpdateWithoutAValueMergesAndFallsBack()
+        {
+            var colours = new ColorManager();
+            colours.SaveRecord(new MimetraColor { colorID = 5, name = "Text", hexValue = "#112233", dateTimeCreated = "2024-01-01 00:00:00", dateTimeModified = "2024-01-01 00:00:00" });
+
+            colours.MergeUpdate(XMLUtil.DeserializeObject<ColorManager>(@"<colorList><color><colorID>5</colorID><name>Body text</name>
+  <dateTimeCreated>2024-01-01 00:00:00</dateTimeCreated><dateTimeModified>2024-02-01 00:00:00</dateTimeModified></color></colorList>"));
+
+            Assert.Equal(Xamarin.Forms.Color.Red, colours.GetColor((AppColor)5, Xamarin.Forms.Color.Red));
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Security.Cryptography;
 using System.Xml.Linq;
 using Serilog.Sinks.Email;
 using Xamarin.Forms;
@@ -140,7 +141,7 @@ namespace GalreBex.Tests
 
             NavHelper.NavTo(6L);
 
-            WaitFor(() => Directory.Exists(OutboxSink.OutboxPath) && Directory.GetFiles(OutboxSink.OutboxPath).Any(mail => File.ReadAllText(mail).Contains("nosuch.call")), "the error report", 40);
+            WaitFor(() => Directory.Exists(OutboxSink.OutboxPath) && Directory.GetFiles(OutboxSink.OutboxPath).Any(mail => File.ReadAllText(mail).Contains("nosuch.call") && File.ReadAllText(mail).Contains("MissingMemberException")), "the error report with its exception", 40);
         }
 
         [Fact]
@@ -178,6 +179,26 @@ namespace GalreBex.Tests
             Looper(() => { list.NotifyRowTapped(index); return true; });
             WaitFor(() => rows[index].statusLabel.Text == FileDownloadStatus.Completed.ToString(), "the tapped download");
             Assert.True(rows[index].tile.LinkedContent.BlobResource.IsDownloaded);
+
+            // The device storage the list shows is read afresh after files are written.
+            StorageService.GetFreeSpace();
+            string filler = Path.Combine(AppSettings.AppDirectory, "filler");
+            File.WriteAllBytes(filler, RandomNumberGenerator.GetBytes(64 << 20));
+            Assert.InRange(StorageService.GetFreeSpace() - new DriveInfo(AppSettings.AppDirectory).AvailableFreeSpace, -(16 << 20), 16 << 20);
+            File.Delete(filler);
+        }
+
+        [Fact]
+        public void ContentWhoseFilesAreGoneGoesBackAndStopsLoading()
+        {
+            var guide = App.model.Tiles.GetObjectByID(2L);
+            guide.LinkedContent.BlobResource.DownloadResources(true).Wait();
+            Directory.Delete(guide.LinkedContent.BlobResource.FolderPath, true);
+            OpenTile(9);
+
+            var page = Looper(() => TilePage.Create(guide));
+
+            WaitFor(() => Top<TilePage>()?.DisplayedTile.ID == 1 && !page.IsLoading, "the page to go back and stop loading");
         }
 
         [Fact]

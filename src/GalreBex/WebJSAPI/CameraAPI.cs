@@ -18,8 +18,8 @@ namespace GalreBex.WebJSAPI
     public class CameraAPI : IJSInvokeable
     {
         /// <summary>
-        /// A maxHeightWidth of 0 means full size; any other value asks for a custom size capped at
-        /// that many pixels on the longer side.
+        /// A maxHeightWidth of 0 means full size; any other value caps the longer side at that many
+        /// pixels.
         /// </summary>
         public Task<string> TakePicture(int compression, int maxHeightWidth, CameraDevice defaultCamera, string returnType)
         {
@@ -43,13 +43,13 @@ namespace GalreBex.WebJSAPI
                     App.SuppressSleepResume = true;
 
                     // Takes the photo and gets a handle on it
-                    MediaFile file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
+                    using MediaFile file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
                     {
                         // Configure photo options
                         RotateImage = true,
                         AllowCropping = false,
                         CompressionQuality = compression,
-                        PhotoSize = maxHeightWidth == 0 ? PhotoSize.Full : PhotoSize.Custom,
+                        PhotoSize = maxHeightWidth == 0 ? PhotoSize.Full : PhotoSize.MaxWidthHeight,
                         MaxWidthHeight = maxHeightWidth,
                         DefaultCamera = defaultCamera
                     });
@@ -92,7 +92,7 @@ namespace GalreBex.WebJSAPI
                     App.SuppressSleepResume  = true;
 
                     // Takes the photo and gets a handle on it
-                    MediaFile file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
+                    using MediaFile file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
                     {
                         // Configure photo options
                         RotateImage = true,
@@ -101,7 +101,7 @@ namespace GalreBex.WebJSAPI
                         AllowCropping = false,
                         CompressionQuality = compression,
                         CustomPhotoSize = 50,
-                        PhotoSize = maxHeightWidth == 0 ? PhotoSize.Full : PhotoSize.Custom,
+                        PhotoSize = maxHeightWidth == 0 ? PhotoSize.Full : PhotoSize.MaxWidthHeight,
                         MaxWidthHeight = maxHeightWidth,
                         DefaultCamera = defaultCamera
                     });
@@ -141,10 +141,10 @@ namespace GalreBex.WebJSAPI
                     App.SuppressSleepResume = true;
 
                     // Picks the photo and gets a handle on it
-                    MediaFile file = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions
+                    using MediaFile file = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions
                     {
                         // Configure photo options
-                        PhotoSize = maxHeightWidth == 0 ? PhotoSize.Full : PhotoSize.Custom,
+                        PhotoSize = maxHeightWidth == 0 ? PhotoSize.Full : PhotoSize.MaxWidthHeight,
                         MaxWidthHeight = maxHeightWidth,
                         CompressionQuality = compression
                     });

@@ -38,7 +38,7 @@ namespace PriviNix.ServiceImplementations.SharePdfService
 
             var shareIntent = Intent.CreateChooser(intent, title ?? string.Empty);
             shareIntent.SetFlags(ActivityFlags.ClearTop);
-            shareIntent.SetFlags(ActivityFlags.NewTask);
+            shareIntent.AddFlags(ActivityFlags.NewTask);
 
             try
             {
@@ -63,7 +63,8 @@ namespace PriviNix.ServiceImplementations.SharePdfService
 				stream = new MemoryStream (data);
 			}
 
-			await SharePdf (title, message, stream);
+			using (stream)
+				await SharePdf (title, message, stream);
 		}
     }
 }

@@ -130,8 +130,8 @@ namespace GalreBex.Utilities.Authentication.AuthenticationProviders
 
 		/// <summary>
 		/// The same token fills both AuthToken and ServiceAuthToken, and the user id becomes the
-		/// Uuid. Each successful call adds the interceptors again, so a matching removal is needed
-		/// per addition.
+		/// Uuid. Each successful call adds the interceptors, which are kept once however often they
+		/// are added.
 		/// </summary>
 		private Credentials ConvertAuthMicroResponse(string response)
 		{

@@ -138,6 +138,9 @@ namespace PriviNix.ServiceImplementations.Notifications.Local
 
         public void Show(int id, string title, string message)
         {
+            if (!channelInitialized)
+                CreateNotificationChannel();
+
             var intent = new Intent(Application.Context, typeof(MainActivity));
             // The notification id doubles as the request code; tapping the notification opens the
             // activity.
