@@ -141,7 +141,7 @@ namespace GalreBex.Tests
 
             NavHelper.NavTo(6L);
 
-            WaitFor(() => Directory.Exists(OutboxSink.OutboxPath) && Directory.GetFiles(OutboxSink.OutboxPath).Any(mail => File.ReadAllText(mail).Contains("nosuch.call") && File.ReadAllText(mail).Contains("MissingMemberException")), "the error report with its exception", 40);
+            WaitFor(() => Directory.Exists(OutboxSink.OutboxPath) && Directory.GetFiles(OutboxSink.OutboxPath).Select(File.ReadAllText).Any(mail => mail.Contains("nosuch.call") && mail.Contains("MissingMemberException")), "the error report with its exception", 40);
         }
 
         [Fact]
