@@ -55,7 +55,7 @@ namespace GalreBex
                 {
                     await JavascriptService.RunScript(actionTile.DecodedOnClickAction);
                 }
-                else if (actionTile.linkedUrl.StartsWith("mimetra-rch-cgp"))
+                else if (actionTile.linkedUrl.StartsWith(HybridWebView.Scheme))
                 {
                     await HandleRequest(actionTile.linkedUrl);
                 }

@@ -42,9 +42,9 @@ namespace GalreBex
         public void Layout()
         {
             // With the logo at 150 and the band at 200, each margin is (200 - 150) / 2 = 25,
-            // centring the image; ImageHeight must stay at or below 200.
-            Logo.Margin = new Thickness(0, (200 - ImageHeight) / 2, 0, (200 - ImageHeight) / 2);
-            Height = this.Height = 200;
+            // centring the image; ImageHeight must stay at or below MenuBannerHeight.
+            Logo.Margin = new Thickness(0, (AppSettings.MenuBannerHeight - ImageHeight) / 2, 0, (AppSettings.MenuBannerHeight - ImageHeight) / 2);
+            Height = AppSettings.MenuBannerHeight;
         }
 
         /// <summary>

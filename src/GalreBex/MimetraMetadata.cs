@@ -130,7 +130,7 @@ namespace GalreBex
                     Writer.WritePropertyName("version");
                     Writer.WriteValue(AppSettings.AppVersion);
                     Writer.WritePropertyName("mimetraVersion");
-                    Writer.WriteValue("0.9.0");
+                    Writer.WriteValue(AppSettings.MimetraVersion);
                     Writer.WriteEndObject();    // end "appData"
 
                     Writer.WriteEndObject();    // end wrapper object "{}"

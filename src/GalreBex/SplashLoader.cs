@@ -57,7 +57,7 @@ namespace GalreBex
             // Version Label
             var version = new Label
             {
-                Text = "Version " + AppSettings.AppVersion + " (0.9.0)",
+                Text = "Version " + AppSettings.AppVersion + " (" + AppSettings.MimetraVersion + ")",
                 FontFamily = AppSettings.defaultFont,
                 FontSize = 8,
                 TextColor = ColorManager.SplashText
@@ -69,7 +69,7 @@ namespace GalreBex
             // Platform Label
             var platformLabel = new Label
             {
-                Text = "Powered by Mimetra",
+                Text = AppSettings.COPYRIGHT_TEXT,
                 FontFamily = AppSettings.defaultFont,
                 FontSize = 12,
                 TextColor = ColorManager.SplashText

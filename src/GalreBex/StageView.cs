@@ -113,7 +113,7 @@ namespace GalreBex
             {
                 // Fires two seconds after the boundary, so a boundary at 10:00:00 refreshes at
                 // 10:00:02, after the tile's availability has changed.
-                DateTime updateTime = DateUtil.ToDateTime(date, "yyyy-MM-dd HH:mm:ss").AddSeconds(2);
+                DateTime updateTime = DateUtil.ToDateTime(date, DateUtil.SqlDateFormat).AddSeconds(2);
                 DateTime now = DateUtil.ServerTimeNow;
                 // Past dates get no timer.
                 if (updateTime > now) {

@@ -249,7 +249,7 @@ namespace GalreBex
             {
                 if (!string.IsNullOrEmpty(availableStartDate) && _StartDate == null)
                 {
-                    _StartDate = DateUtil.ToDateTime(availableStartDate, "yyyy-MM-dd HH:mm:ss");
+                    _StartDate = DateUtil.ToDateTime(availableStartDate, DateUtil.SqlDateFormat);
                 }
                 return _StartDate;
             }
@@ -263,7 +263,7 @@ namespace GalreBex
             {
                 if (!string.IsNullOrEmpty(availableEndDate) && _EndDate == null)
                 {
-                    _EndDate = DateUtil.ToDateTime(availableEndDate, "yyyy-MM-dd HH:mm:ss");
+                    _EndDate = DateUtil.ToDateTime(availableEndDate, DateUtil.SqlDateFormat);
                 }
                 return _EndDate;
             }

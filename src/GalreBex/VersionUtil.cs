@@ -6,7 +6,7 @@ namespace GalreBex
     public static class VersionUtil
     {
         private static string LastKnownVersion { get => Parameters.GetParameter(Parameter.LastKnownVersion); }
-        private static string ResetThreshold { get => "0.6.8"; } // Threshold to reset app data based on last known version.
+        private static string ResetThreshold { get => AppSettings.DataResetThreshold; } // Threshold to reset app data based on last known version.
         public static bool NeedsDataReset
         {
             get

@@ -14,7 +14,7 @@ namespace GalreBex.Utilities.Authentication
         public virtual async Task<Credentials> SignIn(Credentials subscriber)
         {
             string postString = XMLUtil.SerializeObject(subscriber);
-            var response = await new HttpRequest { UriString = Path.Combine(AppSettings.AUTH_BASE_URL, "ws/v2/authenticate"), PostData = postString, SendingSensitiveData = true }.SendAsync();
+            var response = await new HttpRequest { UriString = Path.Combine(AppSettings.AUTH_BASE_URL, AppSettings.AUTHENTICATION_ENDPOINT), PostData = postString, SendingSensitiveData = true }.SendAsync();
             return XMLUtil.DeserializeObject<Credentials>(response);
         }
         public virtual async Task SignOut(Credentials subscriber)
@@ -23,7 +23,7 @@ namespace GalreBex.Utilities.Authentication
             if (subscriber.Authenticated)
             {
                 string postString = XMLUtil.SerializeObject(subscriber);
-                await new HttpRequest { UriString = Path.Combine(AppSettings.AUTH_BASE_URL, "ws/v2/signOut"), PostData = postString }.SendAsync();
+                await new HttpRequest { UriString = Path.Combine(AppSettings.AUTH_BASE_URL, AppSettings.SIGN_OUT_ENDPOINT), PostData = postString }.SendAsync();
             }
         }
         public virtual async Task<Credentials> Renew(Credentials subscriber)
@@ -33,7 +33,7 @@ namespace GalreBex.Utilities.Authentication
                 string postString = XMLUtil.SerializeObject(subscriber);
                 // Renewal posts to the same authenticate endpoint as sign-in, with the stored
                 // token in place of a fresh login.
-                var response = await new HttpRequest { UriString = Path.Combine(AppSettings.AUTH_BASE_URL, "ws/v2/authenticate"), PostData = postString }.SendAsync();
+                var response = await new HttpRequest { UriString = Path.Combine(AppSettings.AUTH_BASE_URL, AppSettings.AUTHENTICATION_ENDPOINT), PostData = postString }.SendAsync();
                 return XMLUtil.DeserializeObject<Credentials>(response);
             }
             // Renewal without an AuthToken is an error instead of a silent no-op.
@@ -44,7 +44,7 @@ namespace GalreBex.Utilities.Authentication
         public virtual async Task<Credentials> Register(Credentials credentials)
         {
             string postString = XMLUtil.SerializeObject(credentials);
-            var response = await new HttpRequest { UriString = Path.Combine(AppSettings.AUTH_BASE_URL, "ws/v2/register"), PostData = postString, SendingSensitiveData = true }.SendAsync();
+            var response = await new HttpRequest { UriString = Path.Combine(AppSettings.AUTH_BASE_URL, AppSettings.REGISTER_ENDPOINT), PostData = postString, SendingSensitiveData = true }.SendAsync();
             return XMLUtil.DeserializeObject<Credentials>(response);
         }
 
