@@ -58,11 +58,11 @@ namespace GalreBex
 		{
 			Cache.RemoveCachedObject(objId);
 		}
-		protected virtual Dictionary<object, HashSet<T>> GetIntegralCache(string propertyName)
+		protected virtual Dictionary<object, HashSet<T>> GetObjectCache(string propertyName)
 		{
 			return Cache.GetObjectCache(propertyName);
 		}
-		protected virtual Dictionary<long, HashSet<T>> GetObjectCache(string propertyName)
+		protected virtual Dictionary<long, HashSet<T>> GetIntegralCache(string propertyName)
 		{
 			return Cache.GetIntegralCache(propertyName);
 		}
@@ -348,9 +348,9 @@ namespace GalreBex
 							{
 								if (currentObject.UnknownElements != null)
 								{
-									var onNewColumnNames = GetNewUnknownColumnNames(currentObject.UnknownElements);
+									var newColumnNames = GetNewUnknownColumnNames(currentObject.UnknownElements);
 
-									if (onNewColumnNames.Any())
+									if (newColumnNames.Any())
 									{
 										// The open transaction is committed before columns are
 										// added, and a new one is begun afterwards.
@@ -358,7 +358,7 @@ namespace GalreBex
 										// Attempt to add new columns
 										try
 										{
-											AddColumns(onNewColumnNames);
+											AddColumns(newColumnNames);
 										}
 										catch (Exception ex)
 										{

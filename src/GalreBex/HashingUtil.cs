@@ -7,7 +7,7 @@ namespace GalreBex
 {
     public static class HashingUtil
     {
-        public static long HashToNegativeLong(this string originalString, long maximum = 0, long nounce = 0)
+        public static long HashToNegativeLong(this string originalString, long maximum = 0, long nonce = 0)
         {
             var hash = originalString.HashToLong(maximum, 0);
             // Folds the hash to zero or below.
@@ -16,13 +16,13 @@ namespace GalreBex
             return negative;
         }
 
-        public static long HashToLong(this string originalString, long minimum = 0, long nounce = 0)
+        public static long HashToLong(this string originalString, long minimum = 0, long nonce = 0)
         {
             long hash = 0;
 
             // The nonce is appended as text, so "abc" with nonce 0 hashes "abc0", and the suffixed
             // string is what the retry builds on.
-            var valueToHash = originalString = originalString + nounce;
+            var valueToHash = originalString = originalString + nonce;
 
             using (var myHash = SHA256.Create())
             {
@@ -44,7 +44,7 @@ namespace GalreBex
 
             //Makes sure we don't get the same value
             if (hash < minimum)
-                hash = HashToLong(originalString, minimum, nounce++);
+                hash = HashToLong(originalString, minimum, nonce++);
 
             return hash;
         }

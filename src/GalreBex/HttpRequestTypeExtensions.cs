@@ -4,11 +4,11 @@ namespace GalreBex
 {
     internal static class HttpRequestTypeExtensions
     {
-        public static HttpMethod ToHttpMethod(this HttpRequestType s1)
+        public static HttpMethod ToHttpMethod(this HttpRequestType type)
         {
             // The enum name is used as the method text, so each member name must match an HTTP
             // verb, for example Get gives "Get".
-            return new System.Net.Http.HttpMethod(s1.ToString());
+            return new System.Net.Http.HttpMethod(type.ToString());
         }
     }
 

@@ -66,12 +66,12 @@ namespace GalreBex
 
         public override void MergeUpdate(DBObject newObject)
         {
-            if (newObject is MimetraColor zColor)
+            if (newObject is MimetraColor newColor)
             {
-                base.MergeUpdate(zColor);
-                this.colorID = zColor.colorID;
-                this.name = zColor.name;
-                this.hexValue = zColor.hexValue;
+                base.MergeUpdate(newColor);
+                this.colorID = newColor.colorID;
+                this.name = newColor.name;
+                this.hexValue = newColor.hexValue;
 
                 // An invalid hex value that the setter tolerated is not parsed again, so it cannot
                 // throw here.
@@ -475,8 +475,7 @@ namespace GalreBex
 
         public IEnumerable<string> GetAnnotatedTileUUIDs()
         {
-            var asdf = this.Cache.GetObjectCache("tileUUID");
-            return asdf.Select(kvp => (string)kvp.Key);
+            return this.Cache.GetObjectCache("tileUUID").Select(kvp => (string)kvp.Key);
         }
 
         public HashSet<Annotation> GetAnnotationsForTile(Tile tile)

@@ -562,21 +562,21 @@ namespace GalreBex
                 }
             }
 
-            List<Task> completedTasks = new List<Task>();
+            List<Task> refreshTasks = new List<Task>();
 
             // We don't change the navigation stack, just the stuff inside of it, the grid items
             foreach (TilePage page in NavigationStack.OfType<TilePage>())
             {
                 // Refreshes start together and are awaited below, so the root page refresh runs
                 // while they are still in progress.
-                completedTasks.Add(page.Refresh());
+                refreshTasks.Add(page.Refresh());
             }
 
             // Refresh the home page, most other crap was done
             App.RootPage.Refresh(null, null);
 
             // Wait for the tiles to refresh themselves
-            await Task.WhenAll(completedTasks.ToArray());
+            await Task.WhenAll(refreshTasks.ToArray());
 
             AnalyticsService.TrackEvent(EventCategory.Refresh);
         }

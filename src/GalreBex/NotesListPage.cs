@@ -11,7 +11,6 @@ namespace GalreBex
         public NotesListPage():
             base("Notes", 120){
 			this.dataTemplate = new DataTemplate(typeof(NoteViewCell));
-            string s = "Search Notes";
             // Tile opened when a note is selected.
             this.TileNavigator = (Annotation n) =>
             {
@@ -22,7 +21,7 @@ namespace GalreBex
             {
                 return t.SearchableString;
             };
-            this.InitializeView(s, true);
+            this.InitializeView("Search Notes", true);
         }
 
 

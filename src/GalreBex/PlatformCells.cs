@@ -77,7 +77,7 @@ namespace GalreBex
             Image tileThumbImg = new Image() { HorizontalOptions = LayoutOptions.CenterAndExpand, VerticalOptions = LayoutOptions.CenterAndExpand, Aspect=Aspect.AspectFit };
             tileThumbImg.SetBinding(Image.SourceProperty, "Tile.ThumbnailImage.FilePath");
             // Fixed 8-wide slot at the row's end holding the tap hint image.
-            Xamarin.Forms.ContentView cv = new Xamarin.Forms.ContentView() { WidthRequest = 8, MinimumWidthRequest = 8, Content=tapImage, HorizontalOptions = LayoutOptions.End };
+            Xamarin.Forms.ContentView tapImageSlot = new Xamarin.Forms.ContentView() { WidthRequest = 8, MinimumWidthRequest = 8, Content=tapImage, HorizontalOptions = LayoutOptions.End };
 
             imgContainer = new StackLayout() { Orientation = StackOrientation.Horizontal, HeightRequest = 90, WidthRequest = 100, MinimumWidthRequest = 100 };
             imgContainer.Children.Add(tileThumbImg);
@@ -93,7 +93,7 @@ namespace GalreBex
             };
             cellLayout.Children.Add(imgContainer);
             cellLayout.Children.Add(textDetailStack);
-            cellLayout.Children.Add(cv);
+            cellLayout.Children.Add(tapImageSlot);
 
             var deleteMenuItem = new MenuItem
             {
@@ -111,13 +111,13 @@ namespace GalreBex
 
         public void OnDelete(object sender, EventArgs e)
         {
-            var mi = ((MenuItem)sender);
-            // If the row object is not an Annotation, ann is null and ann.ID throws.
-            Annotation ann = mi.CommandParameter as Annotation;
+            var menuItem = (MenuItem)sender;
+            // If the row object is not an Annotation, annotation is null and annotation.ID throws.
+            Annotation annotation = menuItem.CommandParameter as Annotation;
             // The account copy is deleted first, then the row leaves the list. Parent must be a
             // ResultListView<Annotation> or the cast throws.
-            Authentication.CurrentAccount.Annotations.Delete(ann.ID);
-            ((ResultListView<Annotation>)Parent).ParentList.ListCollection.Remove(ann);
+            Authentication.CurrentAccount.Annotations.Delete(annotation.ID);
+            ((ResultListView<Annotation>)Parent).ParentList.ListCollection.Remove(annotation);
         }
 
         public void UpdateConstraintsBasedOnWidth(View view) 

@@ -84,18 +84,18 @@ namespace GalreBex
         /// </summary>
         public override void MergeUpdate(DBObject newObject)
         {
-            SideMenu _newobject = newObject as SideMenu;
-            if (_newobject != null)
+            SideMenu newSideMenu = newObject as SideMenu;
+            if (newSideMenu != null)
             {
-                base.MergeUpdate(_newobject);
+                base.MergeUpdate(newSideMenu);
 
-                this.sideMenuID = _newobject.sideMenuID;
-                this.enumText = _newobject.enumText;
-                this.tileID = _newobject.tileID;
-                this.iconResourceID = _newobject.iconResourceID;
-                this.sortOrder = _newobject.sortOrder;
-                this.displayText = _newobject.displayText;
-                this.iconName = _newobject.iconName;
+                this.sideMenuID = newSideMenu.sideMenuID;
+                this.enumText = newSideMenu.enumText;
+                this.tileID = newSideMenu.tileID;
+                this.iconResourceID = newSideMenu.iconResourceID;
+                this.sortOrder = newSideMenu.sortOrder;
+                this.displayText = newSideMenu.displayText;
+                this.iconName = newSideMenu.iconName;
 
                 // parent cleanup
                 this._Tile = null;

@@ -136,9 +136,9 @@ namespace GalreBex
 
             String percentString = (percentage * 100).ToString("f0") + "%";
             // Downloaded amount is estimated from the fraction: 0.25 of 4,000,000 gives 1,000,000.
-            String bitStr1 = StorageService.ConvertBitesToHumanReadable((long)(CurrentPercentage * TotalBites));
-            String bitStr2 = StorageService.ConvertBitesToHumanReadable(TotalBites);
-            String labelStr = "Downloaded\n" + bitStr1 + "/\n" + bitStr2;
+            String downloadedString = StorageService.ConvertBitesToHumanReadable((long)(CurrentPercentage * TotalBites));
+            String totalString = StorageService.ConvertBitesToHumanReadable(TotalBites);
+            String labelStr = "Downloaded\n" + downloadedString + "/\n" + totalString;
 
 
             // The ring animation and storage query run only when the rounded percent text changes;
@@ -168,9 +168,9 @@ namespace GalreBex
         private string GetFreeSpaceString() {
             var totalSpace = DependencyService.Get<IStorageService>()?.GetTotalSpace() ?? 0;
             var freeSpace = DependencyService.Get<IStorageService>()?.GetFreeSpace() ?? 0;
-            var output1 = StorageService.ConvertBitesToHumanReadable(totalSpace - freeSpace);
-            var output2 = StorageService.ConvertBitesToHumanReadable(totalSpace);
-            return output1 + "/\n" + output2;
+            var usedString = StorageService.ConvertBitesToHumanReadable(totalSpace - freeSpace);
+            var totalString = StorageService.ConvertBitesToHumanReadable(totalSpace);
+            return usedString + "/\n" + totalString;
         }
 	}
 }

@@ -133,11 +133,11 @@ namespace GalreBex
             {
                 if (UniqueIntegralCache == null)
                 {
-                    var accesor = GetIntegralAccessor(pInfo);
+                    var accessor = GetIntegralAccessor(pInfo);
 
-                    if (accesor != null)
+                    if (accessor != null)
                     {
-                        UniqueIntegralCache = new Tuple<Dictionary<long, T>, Func<T, long>, string>(new Dictionary<long, T>(), accesor, propertyName);
+                        UniqueIntegralCache = new Tuple<Dictionary<long, T>, Func<T, long>, string>(new Dictionary<long, T>(), accessor, propertyName);
                         // A unique database index is created alongside the cache, so duplicate
                         // values fail in the table as well as in Dictionary.Add.
                         TableControl.CreateIndex(propertyName, true);
@@ -152,11 +152,11 @@ namespace GalreBex
             {
                 if (UniqueObjectCache == null)
                 {
-                    var accesor = GetObjectAccessor(pInfo);
+                    var accessor = GetObjectAccessor(pInfo);
 
-                    if (accesor != null)
+                    if (accessor != null)
                     {
-                        UniqueObjectCache = new Tuple<Dictionary<object, T>, Func<T, object>, string>(new Dictionary<object, T>(), accesor, propertyName);
+                        UniqueObjectCache = new Tuple<Dictionary<object, T>, Func<T, object>, string>(new Dictionary<object, T>(), accessor, propertyName);
                         TableControl.CreateIndex(propertyName, true);
                     }
                     else
@@ -174,27 +174,27 @@ namespace GalreBex
 
             if (pType == typeof(long) || pType == typeof(int) || pType == typeof(short) || pType == typeof(byte))
             {
-                var accesor = GetIntegralAccessor(pInfo);
+                var accessor = GetIntegralAccessor(pInfo);
 
-                if (accesor != null)
+                if (accessor != null)
                 {
                     var tempCache = new Dictionary<long, HashSet<T>>();
 
                     // Adding the same property name twice throws from Dictionary.Add. Existing
                     // rows are not back-filled; later inserts fill the groups.
-                    GroupedIntegralCaches.Add(propertyName, new Tuple<Dictionary<long, HashSet<T>>, Func<T, long>>(tempCache, accesor));
+                    GroupedIntegralCaches.Add(propertyName, new Tuple<Dictionary<long, HashSet<T>>, Func<T, long>>(tempCache, accessor));
                 }
                 else
                     throw new ArgumentException("ZCache -> CreateUniqueCache(" + propertyName + "): No property exists with this name in " + typeof(T) + ".");
             }
             else
             {
-                var accesor = GetObjectAccessor(pInfo);
+                var accessor = GetObjectAccessor(pInfo);
 
-                if (accesor != null)
+                if (accessor != null)
                 {
                     var tempCache = new Dictionary<object, HashSet<T>>();
-                    GroupedObjectCaches.Add(propertyName, new Tuple<Dictionary<object, HashSet<T>>, Func<T, object>>(tempCache, accesor));
+                    GroupedObjectCaches.Add(propertyName, new Tuple<Dictionary<object, HashSet<T>>, Func<T, object>>(tempCache, accessor));
                 }
                 else
                     throw new ArgumentException("ZCache -> CreateUniqueCache(" + propertyName + "): No property exists with this name in " + typeof(T) + ".");
@@ -254,10 +254,10 @@ namespace GalreBex
             throw new ArgumentException("DBCollection -> GetAggregateCache(" + propertyName + "): The requested property cache does not exist.");
         }
 
-        public void ClearFilteredCache(string propertyName, object propertValue)
+        public void ClearFilteredCache(string propertyName, object propertyValue)
         {
             // An integral group is looked up with the long overload.
-            var filtered = GroupedIntegralCaches.ContainsKey(propertyName) ? GetFilteredCache(propertyName, Convert.ToInt64(propertValue)) : GetFilteredCache(propertyName, propertValue);
+            var filtered = GroupedIntegralCaches.ContainsKey(propertyName) ? GetFilteredCache(propertyName, Convert.ToInt64(propertyValue)) : GetFilteredCache(propertyName, propertyValue);
 
             // Walks backwards because each removal shrinks the same set being indexed.
             for (var i = filtered.Count() - 1; i >= 0; i--)
@@ -361,18 +361,18 @@ namespace GalreBex
 
                 foreach (var t in GroupedIntegralCaches)
                 {
-                    var thi = t.Value.Item1;
-                    var id = t.Value.Item2;
+                    var groups = t.Value.Item1;
+                    var keyOf = t.Value.Item2;
 
-                    if (thi.TryGetValue(id(obj), out var objs))
+                    if (groups.TryGetValue(keyOf(obj), out var objs))
                         objs.Remove(obj);
                 }
                 foreach (var t in GroupedObjectCaches)
                 {
-                    var thi = t.Value.Item1;
+                    var groups = t.Value.Item1;
                     var id = t.Value.Item2(obj);
 
-                    if (id != null && thi.TryGetValue(id, out var objs))
+                    if (id != null && groups.TryGetValue(id, out var objs))
                         objs.Remove(obj);
                 }
             }
@@ -392,18 +392,18 @@ namespace GalreBex
 
                 foreach (var t in GroupedIntegralCaches)
                 {
-                    var thi = t.Value.Item1;
-                    var id = t.Value.Item2;
+                    var groups = t.Value.Item1;
+                    var keyOf = t.Value.Item2;
 
-                    if (thi.TryGetValue(id(obj), out var objs))
+                    if (groups.TryGetValue(keyOf(obj), out var objs))
                         objs.Remove(obj);
                 }
                 foreach (var t in GroupedObjectCaches)
                 {
-                    var thi = t.Value.Item1;
+                    var groups = t.Value.Item1;
                     var id = t.Value.Item2(obj);
 
-                    if (id != null && thi.TryGetValue(id, out var objs))
+                    if (id != null && groups.TryGetValue(id, out var objs))
                         objs.Remove(obj);
                 }
             }
