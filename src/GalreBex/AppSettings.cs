@@ -463,10 +463,9 @@ namespace GalreBex {
 		// Constructor
 		static AppSettings() {
 			// This needs a current Activity when the class is first touched. If
-			// Platform.CurrentActivity is null, the cast gives null, the next lines throw, and the
-			// type then fails to initialise for the rest of the process.
-			var activity = Xamarin.Essentials.Platform.CurrentActivity as Android.App.Activity;
-			var context = (Android.Content.Context)activity;
+			// Platform.CurrentActivity is null, the next lines throw, and the type then fails to
+			// initialise for the rest of the process.
+			var context = Xamarin.Essentials.Platform.CurrentActivity;
 			var packageInfo = context.PackageManager.GetPackageInfo(context.PackageName, 0);
 			AppID = packageInfo.PackageName;
 			AppVersion = packageInfo.VersionName;

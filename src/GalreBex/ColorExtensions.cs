@@ -10,9 +10,7 @@ namespace GalreBex
             int r = (int)(color.R * 255);
             int g = (int)(color.G * 255);
             int b = (int)(color.B * 255);
-            string hexColor = string.Format( "#{0:X2}{1:X2}{2:X2}", r, g, b );
-            
-            return hexColor;
+            return string.Format( "#{0:X2}{1:X2}{2:X2}", r, g, b );
         }
 
         public static Color MultiplyColor(this Color color, double multiplier)
@@ -24,9 +22,7 @@ namespace GalreBex
         {
             // Shifts luminosity by 1 - 2L, so 0.2 becomes 0.8 and 0.5 stays 0.5.
             var lumReverse = -(color.Luminosity * 2 - 1);
-            var x = color.AddLuminosity(lumReverse);
-
-            return x;
+            return color.AddLuminosity(lumReverse);
         }
     }
 }

@@ -331,7 +331,7 @@ namespace GalreBex
 			if (objectsToMerge.Count > 0)
 			{
 				// Load all objects that are to be updated into cache before attempting to merge
-				var loadCacheForObjects = GetObjectListByIDs(objectsToMerge.Select(o => o.ID));
+				GetObjectListByIDs(objectsToMerge.Select(o => o.ID));
 
 				Database.BeginTransaction();
 				try
@@ -532,8 +532,7 @@ namespace GalreBex
 						{
 							// An already cached instance is reused, so each ID keeps a single
 							// object in memory.
-							if (Cache.TryGetValue(objId, out currentObject)) { }
-							else
+							if (!Cache.TryGetValue(objId, out currentObject))
 								currentObject = CreateObject(reader);
 
 							outputList.Add(currentObject);

@@ -35,10 +35,10 @@ namespace GalreBex
 			{
 				if (getRefTypes)
 					// return properties that are DBObjects
-					properties = ((IEnumerable<PropertyInfo>)t.GetProperties()).Where(x => x.PropertyType.IsSubclassOf(typeof(DBObject)) || typeof(IEnumerable<DBObject>).IsAssignableFrom(x.PropertyType));
+					properties = t.GetProperties().Where(x => x.PropertyType.IsSubclassOf(typeof(DBObject)) || typeof(IEnumerable<DBObject>).IsAssignableFrom(x.PropertyType));
 				else
 					// return all other properties
-					properties = ((IEnumerable<PropertyInfo>)t.GetProperties()).Where(x => !x.PropertyType.IsSubclassOf(typeof(DBObject)));
+					properties = t.GetProperties().Where(x => !x.PropertyType.IsSubclassOf(typeof(DBObject)));
 
 				// The filter is stored deferred, so only the GetProperties call is cached; the
 				// Where runs again each time the result is enumerated.

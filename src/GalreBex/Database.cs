@@ -206,8 +206,7 @@ namespace GalreBex
                                 Command.Parameters.AddRange(parameters);
                             }
                             
-                            int rows = Command.ExecuteNonQuery();
-                            return rows;
+                            return Command.ExecuteNonQuery();
                         }
                         finally 
                         {

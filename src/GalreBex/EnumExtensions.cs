@@ -60,8 +60,7 @@ namespace GalreBex
         public static string GetErrorCode(this ErrorType code)
         {
             // Zero-pads to four digits: 12 becomes "E0012".
-            var numCode = ((int)code).ToString("D4");
-            return "E" + numCode;
+            return "E" + ((int)code).ToString("D4");
         }
     }
 }

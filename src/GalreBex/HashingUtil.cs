@@ -11,9 +11,7 @@ namespace GalreBex
         {
             var hash = originalString.HashToLong(maximum, 0);
             // Folds the hash to zero or below.
-            var negative = 0 - Math.Abs(hash);
-
-            return negative;
+            return 0 - Math.Abs(hash);
         }
 
         public static long HashToLong(this string originalString, long minimum = 0, long nonce = 0)
@@ -32,14 +30,12 @@ namespace GalreBex
                 //Convert the 256-bit hash into 4 long values then XOR them, this give us a 64 bit hash value and 
                 //does not require any fancy conversion
 
-                var x =  0.AsIEnumerable()
+                hash = 0.AsIEnumerable()
                     .Concat(8)
                     .Concat(16)
                     .Concat(24)
                     .Select(delegate(int i) { return BitConverter.ToInt64(hashedBytes, i); })
-                    .Aggregate((x, y) => x ^ (long)y);
-
-                hash = (long)x;
+                    .Aggregate((x, y) => x ^ y);
             }
 
             //Makes sure we don't get the same value

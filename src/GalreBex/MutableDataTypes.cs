@@ -636,8 +636,7 @@ namespace GalreBex
         
 		public bool IsAccepted(Tile policyTile)
         {
-			var pAcc = this.GetPolicyAcceptanceForTile(policyTile);
-			return pAcc != null;
+			return this.GetPolicyAcceptanceForTile(policyTile) != null;
         }
 
         public PolicyAcceptance AcceptPolicyTile(Tile policyTile)

@@ -8,11 +8,10 @@ namespace GalreBex
         public NewestListPage() : base("Newest", 80)
         {
             dataTemplate = new DataTemplate(typeof(GalreBex.ListViewCell));
-            string searchPlaceholder = "Search Newest";
             TileNavigator = tile => tile;
             SearchableField = tile => tile.SearchString;
             // The final flag differs from the search page, which passes false.
-            InitializeView(searchPlaceholder, true);
+            InitializeView("Search Newest", true);
         }
 
         protected override IEnumerable<Tile> GetRefreshContent()

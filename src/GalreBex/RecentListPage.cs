@@ -9,10 +9,9 @@ namespace GalreBex
         {
             // Uses the recent cell template, unlike the newest and search pages.
             dataTemplate = new DataTemplate(typeof(GalreBex.RecentListViewCell));
-            string searchPlaceholder = "Search Recent";
             TileNavigator = tile => tile;
             SearchableField = tile => tile.SearchString;
-            InitializeView(searchPlaceholder, true);
+            InitializeView("Search Recent", true);
         }
 
         protected override IEnumerable<Tile> GetRefreshContent()

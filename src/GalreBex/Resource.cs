@@ -117,7 +117,7 @@ namespace GalreBex
         {
             // The result is a fraction, e.g. 250 of 1000 gives 0.25. With bites at zero this
             // yields NaN or infinity rather than throwing.
-            get { return (double)TotalBitesDownloaded / (double)bites; }
+            get { return (double)TotalBitesDownloaded / bites; }
         }
 
         [XmlIgnore]

@@ -8,10 +8,9 @@ namespace GalreBex
         public SearchListPage() : base("Search", 80)
         {
             dataTemplate = new DataTemplate(typeof(GalreBex.ListViewCell));
-            string searchPlaceholder = "Search Content";
             TileNavigator = tile => tile;
             SearchableField = tile => tile.SearchString;
-            InitializeView(searchPlaceholder, false);
+            InitializeView("Search Content", false);
         }
 
         public override void FilterLocations(string filter)

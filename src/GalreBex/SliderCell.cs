@@ -61,7 +61,6 @@ namespace GalreBex
                 // Queued like the other setters, so setting Minimum then Maximum keeps that order
                 // on the main thread.
                 Device.BeginInvokeOnMainThread(() => { Control.Maximum = value; });
-                return;
             }
         }
         public double Minimum
@@ -73,7 +72,6 @@ namespace GalreBex
             set
             {
                 Device.BeginInvokeOnMainThread(() => { Control.Minimum = value; });
-                return;
             }
         }
 

@@ -236,11 +236,9 @@ namespace GalreBex
             // Needs Notifier set by an injection before the bar's task completes.
             if (Notifier.FailedResources.Any())
             {
-                string displayText = "";
-                displayText +=
-                    "Not all required files were downloaded, the page may not displayed correctly.\n\nPlease try again shortly.";
                 // The alert is awaited, so completion waits until the user dismisses it.
-                await NavHelper.DisplayBlockingAlert("Warning", displayText, "OK");
+                await NavHelper.DisplayBlockingAlert("Warning",
+                    "Not all required files were downloaded, the page may not displayed correctly.\n\nPlease try again shortly.", "OK");
             }
             else
             {

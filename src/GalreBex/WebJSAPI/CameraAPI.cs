@@ -183,7 +183,7 @@ namespace GalreBex.WebJSAPI
                         // The buffer is sized to the full stream length, so the whole image is
                         // held in memory; a 3 MB photo becomes about 4 MB of base64 text.
                         byte[] bytes = new byte[stream.Length];
-                        stream.Read(bytes, 0, (int)bytes.Length);
+                        stream.Read(bytes, 0, bytes.Length);
                         output = Convert.ToBase64String(bytes);
                     }
                 }
