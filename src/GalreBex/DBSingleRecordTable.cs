@@ -31,28 +31,27 @@ namespace GalreBex
         }
         public virtual void LoadFromDB()
         {
-            var dt = Database.ExecuteQuery($"SELECT * FROM {TableName}");
-            foreach(var o in dt)
+            foreach(var reader in Database.ExecuteQuery($"SELECT * FROM {TableName}"))
             {
-                for (int x = 0; x < o.FieldCount; x++)
+                for (int column = 0; column < reader.FieldCount; column++)
                 {
-                    string key = o.GetName(x);
+                    string key = reader.GetName(column);
                     var p = ObjectType.GetProperty(key);
                     try
                     {
                         if (p.PropertyType == typeof(string))
-                            p.SetValue(this, o[key].ToString());
+                            p.SetValue(this, reader[key].ToString());
                         else if (p.PropertyType == typeof(int))
-                            p.SetValue(this, o.GetInt32(o.GetOrdinal(key)));
+                            p.SetValue(this, reader.GetInt32(reader.GetOrdinal(key)));
                         else if (p.PropertyType == typeof(long))
-                            p.SetValue(this, o.GetInt64(o.GetOrdinal(key)));
+                            p.SetValue(this, reader.GetInt64(reader.GetOrdinal(key)));
                         else if (p.PropertyType == typeof(bool))
-                            p.SetValue(this, o.GetBoolean(o.GetOrdinal(key)));
+                            p.SetValue(this, reader.GetBoolean(reader.GetOrdinal(key)));
                         else if (p.PropertyType == typeof(double))
-                            p.SetValue(this, o.GetDouble(o.GetOrdinal(key)));
+                            p.SetValue(this, reader.GetDouble(reader.GetOrdinal(key)));
                         else if (p.PropertyType.IsEnum)
                         {
-                            int value = o.GetInt32(o.GetOrdinal(key));
+                            int value = reader.GetInt32(reader.GetOrdinal(key));
                             // Out-of-range stored numbers are skipped, leaving the property at its
                             // current value.
                             if(Enum.IsDefined(p.PropertyType, value))
@@ -65,7 +64,7 @@ namespace GalreBex
                     }
                     catch(InvalidCastException e)
                     {
-                        Logger.Error(e, $"Cast Error: ({TableName}->CreateObject()): Invalid cast of ({p.PropertyType}){key}, value = {(o[key] == DBNull.Value ? "[NULL]" : o[key])}");
+                        Logger.Error(e, $"Cast Error: ({TableName}->CreateObject()): Invalid cast of ({p.PropertyType}){key}, value = {(reader[key] == DBNull.Value ? "[NULL]" : reader[key])}");
                     }
                     catch (Exception e)
                     {
