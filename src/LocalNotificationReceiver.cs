@@ -25,10 +25,10 @@ public class LocalNotificationReceiver : BroadcastReceiver
             StaticHelpers.EnsureDatabaseExists(context);
 
             // create the object from the database using the intent id
-            AlarmNotification content = (Authentication.CurrentAccount?.Alarms ?? new AlarmNotificationManager()).GetObjectByID(id, true);
+            AlarmNotification alarm = (Authentication.CurrentAccount?.Alarms ?? new AlarmNotificationManager()).GetObjectByID(id, true);
 
              // Show the notification using the static local notification service
-             (LocalNotificationServiceImplementation.Instance ?? new LocalNotificationServiceImplementation()).Show(content);
+             (LocalNotificationServiceImplementation.Instance ?? new LocalNotificationServiceImplementation()).Show(alarm);
 
         }
     }

@@ -9,18 +9,12 @@ using Java.Util.Concurrent;
 using Plugin.CurrentActivity;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
 using System.ComponentModel;
 
-using Android.Content;
-using Android.Graphics;
-using Android.Widget;
-using Xamarin.Forms;
-using Xamarin.Forms.Platform.Android;
 using AToolbar = AndroidX.AppCompat.Widget.Toolbar;
 using GalreBex;
 
@@ -73,8 +67,8 @@ namespace PriviNix
             int i = 0;
             int j = 0;
 
-            var window = (Activity)LocalContext;
-            var viewGroup = window.Window.DecorView.FindViewById(Android.Resource.Id.Content).Parent as ViewGroup;
+            var activity = (Activity)LocalContext;
+            var viewGroup = activity.Window.DecorView.FindViewById(Android.Resource.Id.Content).Parent as ViewGroup;
 
             while (viewGroup.GetChildAt(i) != null)
             {
@@ -227,9 +221,9 @@ namespace PriviNix
 
                             // Only the part before the first '#' is the asset path, as in
                             // "a.ttf#Name" giving "a.ttf".
-                            var Font = AppSettings.defaultBoldFont.Split('#')[0];
+                            var font = AppSettings.defaultBoldFont.Split('#')[0];
 
-                            var typeface = Typeface.CreateFromAsset(LocalContext.Assets, Font);
+                            var typeface = Typeface.CreateFromAsset(LocalContext.Assets, font);
                             text.SetTextColor(textColor);
                             text.Typeface = typeface;
                         }

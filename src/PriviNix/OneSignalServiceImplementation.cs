@@ -14,7 +14,7 @@ namespace PriviNix
     /// </summary>
     public class OneSignalServiceImplementation : IOneSignalService
     {
-        public string OneSignalAppID = "YOUR_ONESIGNAL_APP_ID";
+        public string OneSignalAppID = AppSettings.OneSignalAppID;
         private readonly global::Android.Support.V4.App.NotificationManagerCompat NotificationManager;
 
         public bool NotificationsEnabled { get { return NotificationManager.AreNotificationsEnabled(); } }

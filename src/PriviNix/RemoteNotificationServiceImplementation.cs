@@ -34,7 +34,7 @@ namespace PriviNix
         }
 
         public bool NotificationsEnabled => NotificationManager.AreNotificationsEnabled();
-        public string OneSignalAppID = "YOUR_ONESIGNAL_APP_ID";
+        public string OneSignalAppID = AppSettings.OneSignalAppID;
 
         public Task<bool> SetSubscription(bool enabled)
         {
@@ -49,8 +49,7 @@ namespace PriviNix
             intent.PutExtra("app_package", Platform.CurrentActivity.PackageName);
             intent.PutExtra("app_uid", Platform.CurrentActivity.ApplicationInfo.Uid);
             intent.PutExtra(Android.Provider.Settings.ExtraAppPackage, Platform.CurrentActivity.PackageName);
-            var context = Platform.CurrentActivity;
-            context.StartActivity(intent);
+            Platform.CurrentActivity.StartActivity(intent);
             return task.Task;
         }
         private TaskCompletionSource<bool> task;

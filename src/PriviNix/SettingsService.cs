@@ -11,12 +11,10 @@ namespace PriviNix
 	{
 		public void OpenAppSettings()
 		{
-			var localIntent = new Intent(Android.Provider.Settings.ActionApplicationDetailsSettings);
-			localIntent.AddFlags(ActivityFlags.NewTask);
-			var appID = AppSettings.AppID;
-			var packageUri = Android.Net.Uri.FromParts("package", appID, null);
-			localIntent.SetData(packageUri);
-			Android.App.Application.Context.StartActivity(localIntent);
+			var intent = new Intent(Android.Provider.Settings.ActionApplicationDetailsSettings);
+			intent.AddFlags(ActivityFlags.NewTask);
+			intent.SetData(Android.Net.Uri.FromParts("package", AppSettings.AppID, null));
+			Android.App.Application.Context.StartActivity(intent);
 		}
 	}
 }

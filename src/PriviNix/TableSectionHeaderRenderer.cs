@@ -1,12 +1,10 @@
 using System;
-using System;
 
 using Android.Content;
 using Android.Views;
 
 using static Android.Views.View;
 using Android.Widget;
-using System;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;

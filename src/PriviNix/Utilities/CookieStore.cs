@@ -27,21 +27,21 @@ namespace PriviNix.Utilities
 			Console.WriteLine ($"LoadCookiesForUri: {uri}: ***: " + CookieManager.Instance.GetCookie(uri.ToString()));
 
             
-			var str = CookieManager.Instance.GetCookie (uri.ToString ());
-			if (str != null) {
-				var nsCookies = str.Split (';');
+			var cookieHeader = CookieManager.Instance.GetCookie (uri.ToString ());
+			if (cookieHeader != null) {
+				var cookiePairs = cookieHeader.Split (';');
 
 
-				foreach (var n in nsCookies) {
+				foreach (var pair in cookiePairs) {
 					try {
 						// Only the first '=' separates the name, as values may hold '=' too.
-						var ss = n.Split ('=', 2);
+						var parts = pair.Split ('=', 2);
 
-						var key = ss[0].Trim();
+						var key = parts[0].Trim();
 						var val = "";
 
-						if (ss.Length > 1)
-							val = ss[1].Trim ();
+						if (parts.Length > 1)
+							val = parts[1].Trim ();
 
 						Container.Add (new Cookie (key, val, "", uri.Host));
 					} catch (Exception ex) {

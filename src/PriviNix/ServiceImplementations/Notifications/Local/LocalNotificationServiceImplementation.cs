@@ -70,7 +70,7 @@ namespace PriviNix.ServiceImplementations.Notifications.Local
 
             // Occurrences already in the past are dropped without scheduling.
             if (alarm.NextOccurrence.UtcDateTime < DateTime.UtcNow) return;
-            var intent = CreateIntent(alarm, Android.App.PendingIntentFlags.CancelCurrent);
+            var intent = CreateIntent(alarm, PendingIntentFlags.CancelCurrent);
             var time = GetNotifyTime(alarm.NextOccurrence.UtcDateTime);
 
             // Cancelling first removes any earlier schedule for the same id, because the pending
@@ -144,7 +144,7 @@ namespace PriviNix.ServiceImplementations.Notifications.Local
             var intent = new Intent(Application.Context, typeof(MainActivity));
             // The notification id doubles as the request code; tapping the notification opens the
             // activity.
-            var pendingIntent = Android.App.PendingIntent.GetActivity(Android.App.Application.Context, id, intent, Android.App.PendingIntentFlags.UpdateCurrent);
+            var pendingIntent = GetActivity(Application.Context, id, intent, PendingIntentFlags.UpdateCurrent);
 
             var notification = new AndroidX.Core.App.NotificationCompat.Builder(Application.Context, channelId)
                 .SetContentIntent(pendingIntent)
@@ -191,9 +191,7 @@ namespace PriviNix.ServiceImplementations.Notifications.Local
             // The seconds between 0001-01-01 and 1970-01-01, 62135596800, turn .NET ticks into
             // epoch milliseconds.
             var epochDiff = (DateTime.UnixEpoch - DateTime.MinValue).TotalSeconds;
-            var utcAlarmTime = utcTime.AddSeconds(-epochDiff).Ticks / TimeSpan.TicksPerMillisecond;
-
-            return utcAlarmTime;
+            return utcTime.AddSeconds(-epochDiff).Ticks / TimeSpan.TicksPerMillisecond;
         }
     }
 
@@ -214,8 +212,7 @@ namespace PriviNix.ServiceImplementations.Notifications.Local
         {
             // Yields the same package name that context.PackageName already gives.
             var appName = context.PackageManager.GetPackageInfo(context.PackageName, 0).PackageName;
-            var path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), $"{appName}.sqlite");
-            return path;
+            return System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), appName + AppSettings.SQLITE_EXTENSION);
         }
     }
 }
