@@ -98,12 +98,12 @@ namespace GalreBex
                     var perc = tile.LinkedContent.BlobResource.DownloadPercentage;
                     // perc is a 0–1 fraction. 0.456 becomes "46%", since "f0" rounds to whole
                     // numbers.
-                    var str = (perc * 100).ToString("f0") + "%";
+                    var percentString = (perc * 100).ToString("f0") + "%";
                     var status = tile.LinkedContent.BlobResource.FileDownloadStatus.ToString();
                     nameLabel.Text = tile.title;
                     statusLabel.Text = status;
                     progBar.Progress = perc;
-                    percentLabel.Text = str;
+                    percentLabel.Text = percentString;
 
                     tile.LinkedContent.BlobResource.ProgressChanged += UpdateProgress;
                     tile.LinkedContent.BlobResource.StatusChanged += UpdateStatus;
@@ -176,11 +176,11 @@ namespace GalreBex
             if (tile != null)
             {
                 var perc = this.tile.LinkedContent.BlobResource.DownloadPercentage;
-                var str = (perc * 100).ToString("f0") + "%";
+                var percentString = (perc * 100).ToString("f0") + "%";
                 var status = tile.LinkedContent.BlobResource.FileDownloadStatus.ToString();
                 statusLabel.Text = status;
                 progBar.Progress = perc;
-                percentLabel.Text = str;
+                percentLabel.Text = percentString;
 
                 // The binding may have subscribed already, so those handlers are taken off first.
                 tile.LinkedContent.BlobResource.ProgressChanged -= UpdateProgress;
