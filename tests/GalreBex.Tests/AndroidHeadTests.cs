@@ -80,7 +80,19 @@ namespace GalreBex.Tests
             foreach (var (intent, _) in Alarms.Scheduled)
                 Alarms.Cancel(intent);
 
-            new LocalNotifications.Droid.BootReceiver().OnReceive(Application.Context, new Intent("android.intent.action.BOOT_COMPLETED"));
+            // The receiver runs in a process of its own, where the app's start has not resolved
+            // the platform service.
+            var platformService = typeof(LocalNotificationService).GetProperty("PlatformService", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            object resolved = platformService.GetValue(null);
+            platformService.SetValue(null, null);
+            try
+            {
+                new LocalNotifications.Droid.BootReceiver().OnReceive(Application.Context, new Intent("android.intent.action.BOOT_COMPLETED"));
+            }
+            finally
+            {
+                platformService.SetValue(null, resolved);
+            }
 
             Assert.True(AlarmSet(later.Id));
             Assert.Null(new AlarmNotificationManager().GetObjectByID(99, true));

@@ -29,6 +29,7 @@ namespace LocalNotifications.Droid
 
             var notificationManager = new GalreBex.AlarmNotificationManager();
             var notifications = notificationManager.GetAllObjects();
+            var notificationService = PriviNix.ServiceImplementations.Notifications.Local.LocalNotificationServiceImplementation.Instance ?? new PriviNix.ServiceImplementations.Notifications.Local.LocalNotificationServiceImplementation();
 
             // Walks the list from the end. ElementAt is called on each pass, so the order follows
             // whatever GetAllObjects returned.
@@ -37,12 +38,15 @@ namespace LocalNotifications.Droid
                 var notification = notifications.ElementAt(i);
                 if (notification.IsCompleted)
                 {
-                    // Finished reminders only get their alarm cancelled and are not shown again.
-                    notificationManager.CancelAlarm(notification);
+                    // Finished reminders only get their alarm cancelled and their row removed, and
+                    // are not shown again. The app may not have started in this process, so the
+                    // platform service is used directly.
+                    notificationService.Cancel(notification.Id);
+                    notificationManager.DeleteFromTable(notification.Id);
                 }
                 else
                 {
-                    (PriviNix.ServiceImplementations.Notifications.Local.LocalNotificationServiceImplementation.Instance ?? new PriviNix.ServiceImplementations.Notifications.Local.LocalNotificationServiceImplementation()).SendNotification(notification);
+                    notificationService.SendNotification(notification);
                 }
             }
         }
